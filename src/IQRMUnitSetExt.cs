@@ -2,24 +2,10 @@ using System;
 
 using PX.Data;
 using PX.Data.BQL;
-using PX.Data.EP;
 
 using PX.Objects;
-using PX.Objects.AP;
-using PX.Objects.AR;
-using PX.Objects.IN;
-using PX.Objects.SO;
-using PX.Objects.CA;
-using PX.Objects.EP;
-using PX.Objects.CR;
-using PX.Objects.CT;
-using PX.Objects.CM;
 using PX.Objects.GL;
 using PX.Objects.CS;
-using PX.Objects.PM;
-using PX.Objects.FS;
-using PX.Objects.EQ;
-using PX.Objects.Licensing;
 namespace PX.CS.IQFR
 {
 	/// <summary>

@@ -1,5 +1,4 @@
 using System;
-using PX.Commerce.Core;
 using PX.Data;
 using PX.Data.ReferentialIntegrity.Attributes;
 using PX.Objects.GL;

@@ -1212,7 +1212,7 @@ namespace PX.CS.IQFR
         /// the new one or regenerates its rows, and persists each row set separately. With both
         /// style IDs null, the rows are always regenerated.
         /// </summary>
-        public static void RegenerateRowSets(string ReportGroupSetCode, string oldStyleID, string newStyleID)
+        public static void RegenerateRowSets(string ReportGroupSetCode, string oldStyleID = null, string newStyleID = null)
         {
             if (ReportGroupSetCode == null) return;
             var refreq = PXGraph.CreateInstance<RMRowSetMaint>();

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using PX.Objects.CS;
 using PX.Common;
-using PX.Data.BQL.Fluent;
 using PX.Data.BQL;
 using System.Reflection;
 using PX.DbServices;

@@ -4,15 +4,8 @@ using System.Collections.Generic;
 using System.Linq;
 using PX.Common;
 using PX.Data;
-using PX.Objects.CR;
 using PX.Objects.CS;
-using PX.Objects.PO;
-using PX.Objects.CM;
-using PX.Objects.CN.Common.DAC;
-using PX.Objects.IN;
-using PX.Objects.TX;
 using PX.Data.BQL;
-using PX.Data.BQL.Fluent;
 
 namespace PX.CS.IQFR
 {

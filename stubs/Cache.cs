@@ -309,7 +309,7 @@ namespace PX.Data
 		void FieldChanged(object row, CacheField f, object old, bool external)
 		{
 			Raise("FieldUpdated", f.Name, new PXEventArgs { Row = row, OldValue = old, NewValue = f.Get(row), ExternalCall = external });
-			foreach (var dep in Fields.Where(d => d.Attributes.OfType<PXFormulaAttribute>().Any(a => a.Formula.GetGenericArguments()[0].Name == f.Name)))
+			foreach (var dep in Fields.Where(d => d.Attributes.OfType<PXFormulaAttribute>().Any(a => string.Equals(a.Formula.GetGenericArguments()[0].Name, f.Name, StringComparison.OrdinalIgnoreCase))))
 				SetDefaultExt(row, dep.Name);
 		}
 

@@ -68,8 +68,7 @@ namespace PX.Data
 		internal List<CacheField> Fields;
 		internal readonly List<Entry> Entries = new List<Entry>();
 		internal readonly Dictionary<string, List<Action<PXCache, PXEventArgs>>> Handlers = new Dictionary<string, List<Action<PXCache, PXEventArgs>>>();
-		readonly Dictionary<object, Dictionary<string, UIState>> ui = new Dictionary<object, Dictionary<string, UIState>>(ReferenceEqualityComparer.Instance);
-		static readonly object AllRows = new object();
+		readonly Dictionary<string, Dictionary<string, UIState>> ui = new Dictionary<string, Dictionary<string, UIState>>();
 		internal bool IsFilter, NoPersist;
 		object current;
 
@@ -328,7 +327,6 @@ namespace PX.Data
 		/// <summary>PXParent: children whose parent select finds this row are deleted through their caches.</summary>
 		void DeleteChildren(object parent)
 		{
-			var key = Dac.Key(parent);
 			foreach (var child in Dac.AllTypes().Where(t => typeof(IBqlTable).IsAssignableFrom(t) && !t.IsAbstract && t.GetProperties().Any(p => p.IsDefined(typeof(PXParentAttribute), true))))
 				foreach (var select in Dac.Of(child).Fields.SelectMany(f => f.Attributes.OfType<PXParentAttribute>()).Select(p => p.Select)
 					.Where(s => s.GetGenericArguments()[0] == Info.Table))
@@ -336,7 +334,7 @@ namespace PX.Data
 					var cache = Graph.Caches[child];
 					var cmd = Bql.Parse(select);
 					foreach (var row in cache.ReadAll())
-						if (Bql.Select(Graph, cmd, null, cache.Own(row)).Any(t => Dac.Key(t[0]) == key)) cache.Delete(row);
+						if (cmd.Where.Eval(new Ctx { Graph = Graph, Currents = cache.Own(row), Rows = { [Info.Table] = parent } })) cache.Delete(row);
 				}
 		}
 
@@ -397,7 +395,8 @@ namespace PX.Data
 		#region UI state
 		internal UIState UI(object row, string field)
 		{
-			if (!ui.TryGetValue(row ?? AllRows, out var m)) ui[row ?? AllRows] = m = new Dictionary<string, UIState>(StringComparer.OrdinalIgnoreCase);
+			var rowKey = row == null ? "\0" : Dac.Key(row);
+			if (!ui.TryGetValue(rowKey, out var m)) ui[rowKey] = m = new Dictionary<string, UIState>(StringComparer.OrdinalIgnoreCase);
 			if (!m.TryGetValue(field, out var s)) m[field] = s = new UIState();
 			return s;
 		}

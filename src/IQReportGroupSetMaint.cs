@@ -791,7 +791,7 @@ namespace PX.CS.IQFR
             foreach (Match m in col)
             {
                 string groupDesc = m.Value.Substring(1, m.Value.Length - 2);
-                if (!Folders.Select().RowCast<IQReportGroup>().Any(g => g.Description == groupDesc))
+                if (!PXSelect<IQReportGroup, Where<IQReportGroup.reportGroupSetCode, Equal<Current<IQReportGroupSet.reportGroupSetCode>>>>.Select(this).RowCast<IQReportGroup>().Any(g => g.Description == groupDesc))
                 {
                     badref = badref == null ? "" : badref + ", ";
                     badref = badref + groupDesc;

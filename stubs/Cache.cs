@@ -265,6 +265,8 @@ namespace PX.Data
 
 		object UpdateEntry(Entry e, object row, object old, bool external)
 		{
+			// A change made in place is verified on a copy: until it passes, the item keeps its last state.
+			if (ReferenceEquals(row, e.Item)) { row = Dac.Copy(e.Item); Dac.CopyValues(e.Last, e.Item); }
 			var changed = new List<CacheField>();
 			foreach (var f in Fields.Where(f => !Same(f.Get(row), f.Get(old))))
 			{
@@ -281,7 +283,7 @@ namespace PX.Data
 				if (!Same(f.Get(row), f.Get(old))) changed.Add(f);
 			}
 			if (Raise("RowUpdating", null, new PXEventArgs { Row = e.Item, OldRow = row }).Cancel) return null;
-			if (!ReferenceEquals(row, e.Item)) Dac.CopyValues(row, e.Item);
+			Dac.CopyValues(row, e.Item);
 			if (e.Status == PXEntryStatus.Notchanged || e.Status == PXEntryStatus.Held) e.Status = PXEntryStatus.Updated;
 			e.Last = Dac.Copy(e.Item);
 			if (!IsFilter) IsDirty = true;

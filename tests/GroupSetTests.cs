@@ -95,3 +95,137 @@ public class GroupSetTests
 		Assert.Empty(PXSelect<RMDataSource, Where<RMDataSource.dataSourceID, Equal<Required<RMDataSource.dataSourceID>>>>.Select(PXGraph.CreateInstance<IQReportGroupSetMaint>(), other.DataSourceID));
 	}
 }
+
+public class GroupSetRuleTests
+{
+	public GroupSetRuleTests() { PXDatabase.Clear(); Data.Accounts(); }
+
+	static void Rename(IQReportGroupSetMaint g, IQReportGroup group, string name)
+		=> g.Folders.Cache.Update(GroupSetTests.Map(("ReportGroupSetCode", group.ReportGroupSetCode), ("GroupID", group.GroupID)), GroupSetTests.Map(("Description", name)));
+
+	[Fact]
+	public void NamesAndFormulas()
+	{
+		var g = GroupSetTests.NewSet("GS1", null);
+		var root = (IQReportGroup)g.Folders.Select();
+		var a = GroupSetTests.Add(g, root, "Income");
+		g.Folders.Current = a;
+		g.AddNextGroup.Press();
+		var b = g.Folders.Current;
+		Rename(g, b, "Income");
+		Assert.Equal("<NEW>", b.Description);
+		Assert.Equal("An attempt was made to add a duplicate entry.", g.Folders.Cache.GetStateExt(b, "Description").Error);
+		Rename(g, b, "");
+		Assert.Equal("<No Name>", b.Description);
+		g.AddNextGroup.Press();
+		var c = g.Folders.Current;
+		Rename(g, c, "");
+		Assert.Equal("<NEW>", c.Description);
+		Assert.Equal("Please enter group description first", g.Folders.Cache.GetStateExt(c, "Description").Error);
+
+		Rename(g, b, "Expenses");
+		g.Folders.Cache.Update(GroupSetTests.Map(("ReportGroupSetCode", "GS1"), ("GroupID", c.GroupID)), GroupSetTests.Map(("Formula", "=[Income]-[Expenses]")));
+		Assert.Equal("=[Income]-[Expenses]", c.Formula);
+		g.Folders.Cache.Update(GroupSetTests.Map(("ReportGroupSetCode", "GS1"), ("GroupID", c.GroupID)), GroupSetTests.Map(("Formula", "=[Income]-[Cost]-[Tax]")));
+		Assert.Equal("=[Income]-[Expenses]", c.Formula);
+		Assert.Equal("No such Report Group defined in the Group Set for Formula: Cost, Tax", g.Folders.Cache.GetStateExt(c, "Formula").Error);
+	}
+}
+
+public class GroupClassTests
+{
+	public GroupClassTests() { PXDatabase.Clear(); Data.Accounts(); }
+
+	static IQReportGroupClassUI Ui(IQReportGroupSetMaint g, string cls) => g.GroupClassesUI.Select().FirstTableItems.Single(r => r.AccountClassID == cls);
+	static void Set(IQReportGroupSetMaint g, string cls, string field, object value)
+		=> g.GroupClassesUI.Cache.Update(GroupSetTests.Map(("AccountClassID", cls)), GroupSetTests.Map((field, value)));
+	static string Orders(IQReportGroupSetMaint g, int? group) => string.Join(" ", PXSelect<IQReportGroupClass, Where<IQReportGroupClass.groupID, Equal<Required<IQReportGroupClass.groupID>>>,
+		OrderBy<Asc<IQReportGroupClass.sortOrder>>>.Select(g, group).FirstTableItems.Select(c => c.AccountClassID + c.SortOrder));
+
+	[Fact]
+	public void ClassesAreListedAndAssigned()
+	{
+		var g = GroupSetTests.NewSet("GS1", null, "PL");
+		var root = (IQReportGroup)g.Folders.Select();
+		var income = GroupSetTests.Add(g, root, "Income");
+		var expenses = GroupSetTests.Add(g, income, "Expenses", next: true);
+		Assert.Equal(new[] { "COGS", "SALES", "SERVICES", "WAGES" }, g.GroupClassesUI.Select().FirstTableItems.Select(r => r.AccountClassID).OrderBy(c => c));
+		Assert.Equal(0, Ui(g, "SERVICES").AccountCount);
+		Assert.Equal(1, Ui(g, "SALES").AccountCount);
+		g.GroupClassesUI.Cache.RaiseRowSelected(Ui(g, "SALES"));
+		Assert.Equal("Account Class has active Accounts but is not assigned to any Report Group.", g.GroupClassesUI.Cache.GetStateExt(Ui(g, "SALES"), "GroupID").Error);
+		g.GroupClassesUI.Cache.RaiseRowSelected(Ui(g, "SERVICES"));
+		Assert.Null(g.GroupClassesUI.Cache.GetStateExt(Ui(g, "SERVICES"), "GroupID").Error);
+
+		GroupSetTests.Tick(g, income, "SALES");
+		GroupSetTests.Tick(g, income, "SERVICES");
+		GroupSetTests.Tick(g, income, "COGS");
+		Assert.Equal(income.GroupID, g.GetGroupClass("SALES").GroupID);
+		Assert.True(Ui(g, "SALES").Selected);
+		Assert.Equal("SALES1 SERVICES2 COGS3", Orders(g, income.GroupID));
+		g.GroupClassesUI.Cache.RaiseRowSelected(Ui(g, "SALES"));
+		Assert.Null(g.GroupClassesUI.Cache.GetStateExt(Ui(g, "SALES"), "GroupID").Error);
+
+		Set(g, "COGS", "SortOrder", 2);
+		Assert.Equal("SALES1 COGS2 SERVICES3", Orders(g, income.GroupID));
+		g.GroupClassesUI.Current = Ui(g, "SERVICES");
+		g.ClassUp.Press();
+		Assert.Equal("SALES1 SERVICES2 COGS3", Orders(g, income.GroupID));
+		g.ClassDown.Press();
+		Assert.Equal("SALES1 COGS2 SERVICES3", Orders(g, income.GroupID));
+
+		Set(g, "COGS", "GroupID", expenses.GroupID);
+		Assert.Equal("SALES1 SERVICES2", Orders(g, income.GroupID));
+		Assert.Equal("COGS1", Orders(g, expenses.GroupID));
+		GroupSetTests.Tick(g, income, "SERVICES", false);
+		Assert.Null(g.GetGroupClass("SERVICES"));
+		GroupSetTests.Tick(g, root, "SALES");
+		Assert.Null(g.GetGroupClass("SALES"));
+
+		PXImportAttribute.Import(g.GroupClassesUI, new[] {
+			((System.Collections.IDictionary)GroupSetTests.Map(("AccountClassID", "WAGES")), (System.Collections.IDictionary)GroupSetTests.Map(("GroupID", expenses.GroupID), ("SortOrder", 1))) });
+		Assert.Equal("WAGES1 COGS2", Orders(g, expenses.GroupID));
+		g.Save.Press();
+
+		var g2 = PXGraph.CreateInstance<IQReportGroupSetMaint>();
+		g2.ReportGroupSet.Current = IQReportGroupSet.PK.Find(g2, "GS1");
+		Assert.Equal("WAGES1 COGS2", Orders(g2, expenses.GroupID));
+		g2.ReportGroupSet.Cache.RaiseRowSelected(g2.ReportGroupSet.Current);
+		g2.ResetGroups.Press();
+		g2.Save.Press();
+		Assert.Empty(PXSelect<IQReportGroupClass>.Select(PXGraph.CreateInstance<IQReportGroupSetMaint>()));
+	}
+}
+
+public class GroupSetCopyTests
+{
+	public GroupSetCopyTests() { PXDatabase.Clear(); Data.Accounts(); }
+
+	[Fact]
+	public void CopyGroupSet()
+	{
+		var g = GroupSetTests.NewSet("GS1", null);
+		var root = (IQReportGroup)g.Folders.Select();
+		var income = GroupSetTests.Add(g, root, "Income");
+		var sales = GroupSetTests.Add(g, income, "Sales");
+		GroupSetTests.Tick(g, sales, "SALES");
+		g.Folders.Current = sales;
+		g.addDataSource.Press();
+		g.Save.Press();
+
+		g.Parameter.Current.NewCode = "GS2";
+		g.Parameter.View.Answer = WebDialogResult.OK;
+		g.CopyReportGroupSet.Press();
+
+		var g2 = PXGraph.CreateInstance<IQReportGroupSetMaint>();
+		var copy = PXSelect<IQReportGroup, Where<IQReportGroup.reportGroupSetCode, Equal<Required<IQReportGroup.reportGroupSetCode>>>>.Select(g2, "GS2").FirstTableItems.ToList();
+		var original = PXSelect<IQReportGroup, Where<IQReportGroup.reportGroupSetCode, Equal<Required<IQReportGroup.reportGroupSetCode>>>>.Select(g2, "GS1").FirstTableItems.ToList();
+		Assert.Equal(original.Select(o => (o.GroupID, o.ParentGroupID, o.Description)), copy.Select(c => (c.GroupID, c.ParentGroupID, c.Description)));
+		var copiedSales = copy.Single(c => c.Description == "Sales");
+		Assert.NotNull(copiedSales.DataSourceID);
+		Assert.NotEqual(original.Single(c => c.Description == "Sales").DataSourceID, copiedSales.DataSourceID);
+		Assert.Equal(copiedSales.GroupID, IQReportGroupClass.PK.Find(g2, "GS2", "SALES").GroupID);
+		Assert.NotNull(IQReportGroupClass.PK.Find(g2, "GS1", "SALES"));
+		Assert.Equal("GS1 set", IQReportGroupSet.PK.Find(g2, "GS2").Description);
+	}
+}

@@ -368,7 +368,7 @@ namespace PX.CS.IQFR
 
 			// A level is printed uppercase only if every group description on that level, and
 			// every class description one level down, is already all uppercase.
-			levelUppercase = Enumerable.Range(0, maxLevel).ToDictionary(f => f, _ => true);
+			levelUppercase = Enumerable.Range(0, maxLevel + 1).ToDictionary(f => f, _ => true);
 			foreach (var g in groups)
 			{
 				if (g.Description != g.Description?.ToUpper())

@@ -52,7 +52,7 @@ namespace PX.Data
 
 	internal class UIState { public bool? Enabled, Visible, ReadOnly; public string Error, DisplayName; public PXErrorLevel ErrorLevel; }
 
-	internal class Entry { public object Item, Last, Original; public PXEntryStatus Status; public string Key; }
+	internal class Entry { public object Item, Last, Original; public PXEntryStatus Status; public string Key => Dac.Key(Item); }
 
 	internal class CacheField
 	{
@@ -136,21 +136,22 @@ namespace PX.Data
 				: Info.Virtual || IsFilter ? new List<object>() : PXDatabase.Rows(Info.Table).Select(Dac.Copy).ToList();
 			var result = new List<object>();
 			var seen = new HashSet<string>();
+			var keyed = Entries.Select(x => (Entry: x, x.Key)).ToList();
 			foreach (var s in source)
 			{
 				var k = Dac.Key(s);
 				if (!seen.Add(k)) continue;
-				var e = Entries.FirstOrDefault(x => x.Key == k);
-				if (e == null) result.Add(Place(s, k).Item);
+				var e = keyed.FirstOrDefault(x => x.Key == k).Entry;
+				if (e == null) result.Add(Place(s).Item);
 				else if (!IsDeleted(e)) result.Add(e.Item);
 			}
-			result.AddRange(Entries.Where(e => !IsDeleted(e) && !seen.Contains(e.Key)).Select(e => e.Item));
+			result.AddRange(keyed.Where(e => !IsDeleted(e.Entry) && !seen.Contains(e.Key)).Select(e => e.Entry.Item));
 			return result;
 		}
 
-		Entry Place(object row, string key)
+		Entry Place(object row)
 		{
-			var e = new Entry { Item = row, Last = Dac.Copy(row), Original = Dac.Copy(row), Key = key };
+			var e = new Entry { Item = row, Last = Dac.Copy(row), Original = Dac.Copy(row) };
 			Entries.Add(e);
 			return e;
 		}
@@ -164,7 +165,7 @@ namespace PX.Data
 			e = Entries.FirstOrDefault(x => x.Key == k);
 			if (e != null || IsFilter) return e;
 			var stored = Stored(k);
-			return stored == null ? null : Place(Dac.Copy(stored), k);
+			return stored == null ? null : Place(Dac.Copy(stored));
 		}
 
 		object Stored(string key) => (Info.Projection != null ? Bql.Project(Graph, Info) : PXDatabase.Rows(Info.Table)).FirstOrDefault(r => Dac.Key(r) == key);
@@ -191,11 +192,13 @@ namespace PX.Data
 					if (v != null) f.Set(row, v);
 				}
 			}
+			// An unchanged cached item inserted again under other keys leaves its stored record alone.
+			Entries.RemoveAll(x => ReferenceEquals(x.Item, row) && (x.Status == PXEntryStatus.Notchanged || x.Status == PXEntryStatus.Held));
 			var key = Dac.Key(row);
 			var existing = Entries.FirstOrDefault(x => x.Key == key);
 			if (existing != null && !IsDeleted(existing) || existing == null && !IsFilter && Stored(key) != null) return null;
 			if (Raise("RowInserting", null, new PXEventArgs { Row = row }).Cancel) return null;
-			var e = existing ?? new Entry { Key = key };
+			var e = existing ?? new Entry();
 			e.Item = row; e.Last = Dac.Copy(row);
 			e.Status = existing?.Original != null ? PXEntryStatus.Updated : PXEntryStatus.Inserted;
 			if (existing == null) Entries.Add(e);
@@ -382,7 +385,7 @@ namespace PX.Data
 		public void SetStatus(object row, PXEntryStatus status)
 		{
 			var e = Locate(row);
-			if (e == null) Entries.Add(e = new Entry { Item = row, Last = Dac.Copy(row), Key = Dac.Key(row) });
+			if (e == null) Entries.Add(e = new Entry { Item = row, Last = Dac.Copy(row) });
 			e.Status = status;
 		}
 

@@ -227,7 +227,7 @@ namespace PX.Data
 			foreach (var (cache, e) in done)
 			{
 				if (e.Status == PXEntryStatus.Deleted) cache.Entries.Remove(e);
-				else { e.Status = PXEntryStatus.Notchanged; e.Key = Dac.Key(e.Item); e.Last = Dac.Copy(e.Item); e.Original = Dac.Copy(e.Item); }
+				else { e.Status = PXEntryStatus.Notchanged; e.Last = Dac.Copy(e.Item); e.Original = Dac.Copy(e.Item); }
 			}
 			foreach (var cache in Caches.Map.Values)
 			{

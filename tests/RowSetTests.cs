@@ -107,3 +107,92 @@ public class RowSetTests
 		Assert.Equal(19, PXSelect<RMRow>.Select(PXGraph.CreateInstance<RMRowSetMaint>()).Count);
 	}
 }
+
+public class RowSetGenerationRuleTests
+{
+	public RowSetGenerationRuleTests() { PXDatabase.Clear(); Data.Accounts(); RowSetTests.Style(); }
+
+	static RMRowSetMaint Open()
+	{
+		var g = PXGraph.CreateInstance<RMRowSetMaint>();
+		g.RowSet.Current = RMRowSet.PK.Find(g, "RS1");
+		return g;
+	}
+
+	[Fact]
+	public void RegenerationKeepsUpdatesDeletesAndRemapsManualRows()
+	{
+		var gs = RowSetTests.GroupSet();
+		var g = RowSetTests.RowSet();
+		g.Save.Press();
+		g = Open();
+		var caption = RowSetTests.Rows(g).Single(r => r.RowCode == "010000A");
+		var manual = g.Rows.Insert(new RMRow { RowCode = "010200X", Formula = "=@010200D*2" });
+		Assert.True(manual.GetExtension<IQRMRowExt>().UsrIQManual);
+		g.Save.Press();
+
+		gs.ReportGroupSet.Cache.RaiseRowSelected(gs.ReportGroupSet.Current);
+		gs.Folders.Current = gs.Folders.Select(0).FirstTableItems.First();
+		gs.GroupClassesUI.Current = gs.GroupClassesUI.Select().FirstTableItems.Single(c => c.AccountClassID == "SERVICES");
+		gs.ClassUp.Press();
+		var expenses = gs.Folders.Select(0).FirstTableItems.Single(f => f.Description == "Expenses");
+		GroupSetTests.Tick(gs, gs.Folders.Select(expenses.GroupID).FirstTableItems.Single(), "WAGES", false);
+		gs.Save.Press();
+
+		g = Open();
+		var rows = RowSetTests.Rows(g);
+		Assert.Equal("Services", rows.Single(r => r.RowCode == "010100D").Description);
+		Assert.Equal("Sales", rows.Single(r => r.RowCode == "010200D").Description);
+		Assert.DoesNotContain(rows, r => r.RowCode.StartsWith("020102"));
+		var remapped = rows.Single(r => r.GetExtension<IQRMRowExt>().UsrIQManual == true);
+		Assert.Equal("010100X", remapped.RowCode);
+		Assert.Equal("=@010100D*2", remapped.Formula);
+		Assert.Equal(caption.StyleID, rows.Single(r => r.RowCode == "010000A").StyleID);
+	}
+
+	[Fact]
+	public void UnknownFormulaGroupsAndBaseRowsAreRefused()
+	{
+		var gs = RowSetTests.GroupSet();
+		var g = RowSetTests.RowSet();
+		var ext = g.GetExtension<IQRMRowSetMaintExt>();
+		var expenses = gs.Folders.Select(0).FirstTableItems.Single(f => f.Description == "Expenses");
+		gs.Folders.Cache.Update(GroupSetTests.Map(("ReportGroupSetCode", "GS1"), ("GroupID", expenses.GroupID)), GroupSetTests.Map(("Description", "Costs")));
+		gs.Save.Press();
+		Assert.Equal("No such Report Group defined in the Group Set for Formula: Expenses", Assert.Throws<PXException>(() => ext.GenerateRows()).Message);
+		gs.Folders.Cache.Update(GroupSetTests.Map(("ReportGroupSetCode", "GS1"), ("GroupID", expenses.GroupID)), GroupSetTests.Map(("Description", "Expenses")));
+		var operating = gs.Folders.Select(expenses.GroupID).FirstTableItems.Single();
+		operating.BaseRowCode = "[Nothing]";
+		gs.Folders.Update(operating);
+		gs.Save.Press();
+		Assert.Equal("No such Group Set for Base Row: [Nothing]", Assert.Throws<PXException>(() => RowSetTests.RowSet().GetExtension<IQRMRowSetMaintExt>().GenerateRows()).Message);
+		gs.GroupClassesUI.Cache.Update(GroupSetTests.Map(("AccountClassID", "WAGES")), GroupSetTests.Map(("BaseRowCode", "{NOCLASS}")));
+		operating.BaseRowCode = null;
+		gs.Folders.Update(operating);
+		gs.Save.Press();
+		Assert.Equal("No such Account Class for Base Row: {NOCLASS}", Assert.Throws<PXException>(() => RowSetTests.RowSet().GetExtension<IQRMRowSetMaintExt>().GenerateRows()).Message);
+	}
+
+	[Fact]
+	public void HideClassOnTheOverrideDataSource()
+	{
+		RowSetTests.GroupSet();
+		var g = RowSetTests.RowSet();
+		var ext = g.GetExtension<IQRMRowSetMaintExt>();
+		ext.IQAddDataSource.Press();
+		var ds = ext.IQDataSource.SelectSingle();
+		g.Caches[typeof(RMDataSource)].RaiseRowSelected(ds);
+		var state = (PXStringState)g.Caches[typeof(RMDataSource)].GetStateExt(ds, "Expand");
+		Assert.Contains("H", state.AllowedValues);
+		Assert.Contains("Hide Class", state.AllowedLabels);
+		ds.Expand = "H";
+		ext.IQDataSource.Update(ds);
+		g.Save.Press();
+		var rows = RowSetTests.Rows(Open());
+		var classRows = rows.Where(r => RowSetTests.Source(g, r).GetExtension<RMDataSourceGL>().AccountClassID != null).ToList();
+		Assert.Equal(4, classRows.Count);
+		Assert.All(classRows, r => Assert.Equal((short)1, r.PrintControl));
+		Assert.All(rows, r => Assert.NotEqual("H", RowSetTests.Source(g, r).Expand));
+		Assert.Equal("N", RowSetTests.Source(g, classRows[0]).Expand);
+	}
+}

@@ -230,6 +230,7 @@ namespace PX.CS.IQFR
             {
                 string OldGroupSetID = this.ReportGroupSet.Current.ReportGroupSetCode;
                 string NewGroupSetID = Parameter.Current.NewCode;
+                bool UpdateExisting = Parameter.Current.UpdateExisting == true;
                 // Unsaved edits are discarded, as the confirmation warns, so the groups and
                 // classes read next come from the database.
                 this.Cancel.Press(adapter);
@@ -275,7 +276,7 @@ namespace PX.CS.IQFR
                 // The copy is saved before row sets are repointed, so they reference a persisted
                 // group set.
                 Save.Press();
-                if (Parameter.Current.UpdateExisting == true)
+                if (UpdateExisting)
                 {
                     ReplaceGroupSet(OldGroupSetID, newrec.ReportGroupSetCode);
                 }

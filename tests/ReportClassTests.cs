@@ -52,7 +52,7 @@ public class ReportClassTests
 	}
 }
 
-public class RowSetRuleTests
+public class GenerationRuleTests
 {
 	[Fact]
 	public void GenerationRulesThatNeedNoGraph()

@@ -66,6 +66,13 @@ public class RowSetTests
 		return g;
 	}
 
+	internal static RMRowSetMaint Open()
+	{
+		var g = PXGraph.CreateInstance<RMRowSetMaint>();
+		g.RowSet.Current = RMRowSet.PK.Find(g, "RS1");
+		return g;
+	}
+
 	internal static List<RMRow> Rows(RMRowSetMaint g) => g.Rows.Select().FirstTableItems.OrderBy(r => r.RowCode).ToList();
 	internal static RMDataSource Source(RMRowSetMaint g, RMRow r) => g.GetExtension<IQRMRowSetMaintExt>().IQDataSource.Select(r.DataSourceID);
 
@@ -112,12 +119,7 @@ public class RowSetGenerationRuleTests
 {
 	public RowSetGenerationRuleTests() { PXDatabase.Clear(); Data.Accounts(); RowSetTests.Style(); }
 
-	static RMRowSetMaint Open()
-	{
-		var g = PXGraph.CreateInstance<RMRowSetMaint>();
-		g.RowSet.Current = RMRowSet.PK.Find(g, "RS1");
-		return g;
-	}
+	static RMRowSetMaint Open() => RowSetTests.Open();
 
 	[Fact]
 	public void RegenerationKeepsUpdatesDeletesAndRemapsManualRows()
@@ -194,5 +196,127 @@ public class RowSetGenerationRuleTests
 		Assert.All(classRows, r => Assert.Equal((short)1, r.PrintControl));
 		Assert.All(rows, r => Assert.NotEqual("H", RowSetTests.Source(g, r).Expand));
 		Assert.Equal("N", RowSetTests.Source(g, classRows[0]).Expand);
+	}
+}
+
+public class RowSetRuleTests
+{
+	public RowSetRuleTests() { PXDatabase.Clear(); Data.Accounts(); RowSetTests.Style(); }
+
+	static Dictionary<string, object> Key => GroupSetTests.Map(("RowSetCode", "RS1"));
+	static IQRMRowSetExt Ext(RMRowSetMaint g) => g.RowSet.Current.GetExtension<IQRMRowSetExt>();
+
+	[Fact]
+	public void ChoosingAGroupSetAsksAndFillsStyleAndClass()
+	{
+		RowSetTests.GroupSet();
+		var gs = GroupSetTests.NewSet("GS2", "ST1", "PL");
+		gs.Save.Press();
+		var g = PXGraph.CreateInstance<RMRowSetMaint>();
+		g.RowSet.Insert(new RMRowSet { RowSetCode = "RS1" });
+		Assert.Throws<PXDialogRequiredException>(() => g.RowSet.Cache.Update(Key, GroupSetTests.Map(("UsrIQReportGroupSetCode", "GS2"))));
+		g.RowSet.View.Answer = WebDialogResult.No;
+		g.RowSet.Cache.Update(Key, GroupSetTests.Map(("UsrIQReportGroupSetCode", "GS2")));
+		Assert.Null(Ext(g).UsrIQReportGroupSetCode);
+		g.RowSet.View.Answer = WebDialogResult.Yes;
+		g.RowSet.Cache.Update(Key, GroupSetTests.Map(("UsrIQReportGroupSetCode", "GS2")));
+		Assert.Equal("GS2", Ext(g).UsrIQReportGroupSetCode);
+		Assert.Equal("ST1", Ext(g).UsrIQReportStyleCode);
+		Assert.Equal("PL", Ext(g).UsrIQReportClassCode);
+
+		var classes = new PXGraph();
+		classes.Caches[typeof(IQReportClass)].Insert(new IQReportClass { ReportClassCode = "BS", Description = "Balance" });
+		classes.Persist();
+		g.RowSet.Cache.Update(Key, GroupSetTests.Map(("UsrIQReportClassCode", "BS")));
+		Assert.Equal("Selected Group Set has a different Report Class!", g.RowSet.Cache.GetStateExt(g.RowSet.Current, "UsrIQReportClassCode").Error);
+		Assert.Null(Ext(g).UsrIQReportClassCode);
+	}
+
+	[Fact]
+	public void SetAndStyleGoTogether()
+	{
+		var g = PXGraph.CreateInstance<RMRowSetMaint>();
+		var rs = g.RowSet.Insert(new RMRowSet { RowSetCode = "RS1" });
+		rs.GetExtension<IQRMRowSetExt>().UsrIQReportStyleCode = "ST1";
+		g.RowSet.Update(rs);
+		Assert.Equal("You cannot select a Report Group Set or a Report Style without selecting the other.", Assert.Throws<PXException>(() => g.Save.Press()).Message);
+		Assert.Null(RMRowSet.PK.Find(PXGraph.CreateInstance<RMRowSetMaint>(), "RS1"));
+	}
+
+	[Fact]
+	public void OverrideDataSourceWarningsAndRegenerationOnSave()
+	{
+		RowSetTests.GroupSet();
+		var g = RowSetTests.RowSet();
+		var ext = g.GetExtension<IQRMRowSetMaintExt>();
+		g.RowSet.Cache.RaiseRowSelected(g.RowSet.Current);
+		Assert.False(ext.IQRemoveDataSource.GetVisible());
+		Assert.Equal("Generated Row Set may be incomplete. Selected Report Group Set has unassigned Account Classes with active Accounts: CASH",
+			g.RowSet.Cache.GetStateExt(g.RowSet.Current, "UsrIQReportGroupSetCode").Error);
+		ext.IQAddDataSource.Press();
+		Assert.NotNull(Ext(g).UsrIQDataSourceID);
+		g.Save.Press();
+
+		g = PXGraph.CreateInstance<RMRowSetMaint>();
+		ext = g.GetExtension<IQRMRowSetMaintExt>();
+		g.RowSet.Current = RMRowSet.PK.Find(g, "RS1");
+		var ds = ext.IQDataSource.SelectSingle();
+		ds.Expand = "H";
+		ext.IQDataSource.Update(ds);
+		g.Save.Press();
+		var rows = RowSetTests.Rows(g);
+		Assert.Equal(4, rows.Count(r => r.PrintControl == 1));
+
+		var row = rows.First();
+		g.Rows.Cache.RaiseRowSelected(row);
+		Assert.Null(g.Rows.Cache.GetStateExt(row, "RowCode").Error);
+		row.Description = "Edited";
+		g.Rows.Update(row);
+		g.Rows.Cache.RaiseRowSelected(row);
+		Assert.Equal(PXErrorLevel.Warning, g.Rows.Cache.GetStateExt(row, "RowCode").ErrorLevel);
+
+		int? id = Ext(g).UsrIQDataSourceID;
+		ext.IQRemoveDataSource.Press();
+		g.Save.Press();
+		Assert.Null(RMRowSet.PK.Find(PXGraph.CreateInstance<RMRowSetMaint>(), "RS1").GetExtension<IQRMRowSetExt>().UsrIQDataSourceID);
+		Assert.Empty(PXSelect<RMDataSource, Where<RMDataSource.dataSourceID, Equal<Required<RMDataSource.dataSourceID>>>>.Select(g, id));
+		Assert.Equal(0, RowSetTests.Rows(g).Count(r => r.PrintControl == 1));
+	}
+
+	[Fact]
+	public void StyleAndGroupSetScreensRegenerateAndMoveRowSets()
+	{
+		var gs = RowSetTests.GroupSet();
+		RowSetTests.RowSet().Save.Press();
+
+		var st = PXGraph.CreateInstance<IQReportStyleMaint>();
+		st.ReportStyle.Current = IQReportStyle.PK.Find(st, "ST1");
+		st.Levels.Current = st.Levels.Select().FirstTableItems.Single(l => l.LevelNbr == 1);
+		var total = st.LevelRows.Select().FirstTableItems.Single(r => r.RowCode == "T");
+		total.Height = 30;
+		st.LevelRows.Update(total);
+		st.Save.Press();
+		Assert.Equal(30, RowSetTests.Rows(RowSetTests.Open()).Single(r => r.RowCode == "019800T").Height);
+
+		st.Parameter.Current.NewStyleCode = "ST2";
+		st.Parameter.Current.UpdateExisting = true;
+		st.Parameter.View.Answer = WebDialogResult.OK;
+		st.CopyReportStyle.Press();
+		var g = PXGraph.CreateInstance<RMRowSetMaint>();
+		Assert.Equal("ST2", IQReportGroupSet.PK.Find(g, "GS1").ReportStyleCode);
+		Assert.Equal("ST2", RMRowSet.PK.Find(g, "RS1").GetExtension<IQRMRowSetExt>().UsrIQReportStyleCode);
+
+		gs = PXGraph.CreateInstance<IQReportGroupSetMaint>();
+		gs.ReportGroupSet.Current = IQReportGroupSet.PK.Find(gs, "GS1");
+		gs.ReportGroupSet.Current.ReportStyleCode = "ST1";
+		gs.ReportGroupSet.Update(gs.ReportGroupSet.Current);
+		gs.Save.Press();
+		Assert.Equal("ST1", RMRowSet.PK.Find(PXGraph.CreateInstance<RMRowSetMaint>(), "RS1").GetExtension<IQRMRowSetExt>().UsrIQReportStyleCode);
+
+		gs.Parameter.Current.NewCode = "GS3";
+		gs.Parameter.Current.UpdateExisting = true;
+		gs.Parameter.View.Answer = WebDialogResult.OK;
+		gs.CopyReportGroupSet.Press();
+		Assert.Equal("GS3", RMRowSet.PK.Find(PXGraph.CreateInstance<RMRowSetMaint>(), "RS1").GetExtension<IQRMRowSetExt>().UsrIQReportGroupSetCode);
 	}
 }

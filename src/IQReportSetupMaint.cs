@@ -404,6 +404,12 @@ namespace PX.CS.IQFR
                 defaultLevel = IQLevel.Both;
             e.NewValue = defaultLevel;
         }
+        protected virtual void _(Events.RowInserted<IQImportFilter> e)
+        {
+            // The list is first built while the filter's defaults are worked out, before the level is known.
+            foreach (IQPresetData i in ImportList.Select().RowCast<IQPresetData>().ToList())
+                ImportList.Cache.SetValueExt<IQPresetData.selected>(i, GetSelected(i));
+        }
         protected virtual void _(Events.RowUpdated<IQImportFilter> e)
         {
             // Changing UpdateExisting or the level recalculates every tick. The other branches

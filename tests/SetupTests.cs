@@ -90,3 +90,38 @@ public class PresetTests
 		Assert.Equal(5, All<RolesInGraph>().Count(r => r.ScreenID == "RM000001"));
 	}
 }
+
+public class PresetRuleTests
+{
+	public PresetRuleTests() => PXDatabase.Clear();
+
+	static string Ticked(IQReportSetupMaint g) => string.Join(" ", g.ImportList.Select().FirstTableItems.Where(p => p.Selected == true).Select(p => p.TableName.Substring(2, 3) + ":" + p.RecordCode));
+
+	[Fact]
+	public void TicksFollowTheLevelAndCascade()
+	{
+		var g = PXGraph.CreateInstance<IQReportSetupMaint>();
+		g.ImportFilter.Current.Level = IQReportSetupMaint.IQLevel.Summary;
+		g.ImportFilter.Update(g.ImportFilter.Current);
+		Assert.Equal("Rep:IQBS Rep:IQCF Rep:IQPL Rep:IQ0001 Rep:IQBSLE Rep:IQCF Rep:IQPLEB Row:IQBSSM Row:IQCFSM Row:IQPLSM Col:IQCOLS Rep:IQBSSM Rep:IQCFSM Rep:IQPLSM", Ticked(g));
+		g.ToggleSelect.Press();
+		Assert.All(g.ImportList.Select().FirstTableItems, p => Assert.True(p.Selected));
+		g.ToggleSelect.Press();
+		Assert.Equal("", Ticked(g));
+		g.ImportList.Cache.Update(GroupSetTests.Map(("TableName", "RMReport"), ("RecordCode", "IQPLDT")), GroupSetTests.Map(("Selected", true)));
+		Assert.Equal("Rep:IQPL Rep:IQ0001 Rep:IQPLEB Row:IQPLDT Col:IQCOLS Rep:IQPLDT", Ticked(g));
+	}
+
+	[Fact]
+	public void DefaultsFollowWhatExists()
+	{
+		var host = new PXGraph();
+		host.Caches[typeof(RMReport)].Insert(new RMReport { ReportCode = "IQPLSM" });
+		host.Caches[typeof(IQReportStyle)].Insert(new IQReportStyle { ReportStyleCode = "MINE" });
+		var rs = (RMRowSet)host.Caches[typeof(RMRowSet)].Insert(new RMRowSet { RowSetCode = "RS1" });
+		rs.GetExtension<IQRMRowSetExt>().UsrIQReportStyleCode = "MINE";
+		host.Persist();
+		var f = PXGraph.CreateInstance<IQReportSetupMaint>().ImportFilter.Current;
+		Assert.Equal(("MINE", "IQPLEB", "IQBSLE", IQReportSetupMaint.IQLevel.Summary), (f.ReportStyleCode, f.PLGroupSetCode, f.BSGroupSetCode, f.Level));
+	}
+}

@@ -130,6 +130,9 @@ namespace PX.Data
 		public Type DescriptionField { get; set; }
 		public Type SubstituteKey { get; set; }
 		public bool DirtyRead { get; set; }
+
+		/// <summary>The records the lookup offers for the row.</summary>
+		public static List<object> SelectAll<F>(PXCache cache, object row) where F : IBqlField => cache.SelectorRows(typeof(F).Name, row);
 	}
 
 	public class PXStringListAttribute : PXEventSubscriberAttribute

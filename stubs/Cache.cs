@@ -300,15 +300,21 @@ namespace PX.Data
 			var up = Raise("FieldUpdating", f.Name, new PXEventArgs { Row = row, NewValue = value, OldValue = old });
 			var args = Raise("FieldVerifying", f.Name, new PXEventArgs { Row = row, NewValue = up.NewValue, OldValue = old, ExternalCall = external });
 			cancel = args.Cancel && Same(args.NewValue, old);
-			if (!args.Cancel && external && args.NewValue != null)
-				foreach (var s in f.Attributes.OfType<PXSelectorAttribute>())
-				{
-					var cmd = Bql.Parse(s.Search.IsGenericType ? s.Search : typeof(Search<>).MakeGenericType(s.Search));
-					if (!Bql.Select(Graph, cmd, null, Own(row)).Any(t => Same(Bql.Normalize(cmd.SearchField.Get(t[0])), Bql.Normalize(args.NewValue))))
-						throw new PXSetPropertyException("'{0}' cannot be found in the system.", args.NewValue);
-				}
+			if (!args.Cancel && external && args.NewValue != null && f.Attributes.OfType<PXSelectorAttribute>().Any()
+				&& !SelectorRows(f.Name, row).Any(r => Bql.Normalize(Dac.Get(r, Selector(f).SearchField)) == Bql.Normalize(args.NewValue)))
+				throw new PXSetPropertyException("'{0}' cannot be found in the system.", args.NewValue);
 			return args.NewValue;
 		}
+
+		static (Command Cmd, Type SearchField) Selector(CacheField f)
+		{
+			var s = f.Attributes.OfType<PXSelectorAttribute>().Last().Search;
+			var search = s.IsGenericType ? s : typeof(Search<>).MakeGenericType(s);
+			return (Bql.Parse(search), search.GetGenericArguments()[0]);
+		}
+
+		internal List<object> SelectorRows(string field, object row)
+			=> Bql.Select(Graph, Selector(Field(field)).Cmd, null, Own(row)).Select(t => t[0]).ToList();
 
 		void FieldChanged(object row, CacheField f, object old, bool external)
 		{

@@ -117,11 +117,7 @@ namespace PX.CS.IQFR
 			public class ReportGroupSet : IQReportGroupSet.PK.ForeignKeyOf<RMRowSet>.By<usrIQReportGroupSetCode>
 			{
 			}
-			/// <summary>
-			/// Declared as a key of IQReportGroupSet rather than RMRowSet, unlike the other two
-			/// keys.
-			/// </summary>
-			public class ReportClass : IQReportClass.PK.ForeignKeyOf<IQReportGroupSet>.By<usrIQReportClassCode>
+			public class ReportClass : IQReportClass.PK.ForeignKeyOf<RMRowSet>.By<usrIQReportClassCode>
 			{
 			}
 		}

@@ -105,4 +105,17 @@ public class ReportClassRuleTests
 		c = g.ReportClasses.Update(c);
 		Assert.False(c.AllowOffBalance);
 	}
+
+	[Fact]
+	public void AClassThatARowSetUsesCannotBeDeleted()
+	{
+		var g = PXGraph.CreateInstance<IQReportClassMaint>();
+		g.ReportClasses.Insert(new IQReportClass { ReportClassCode = "PL", Description = "Profit" });
+		g.Save.Press();
+		var rows = PXGraph.CreateInstance<RMRowSetMaint>();
+		rows.RowSet.Insert(new RMRowSet { RowSetCode = "RS1" }).GetExtension<IQRMRowSetExt>().UsrIQReportClassCode = "PL";
+		rows.Save.Press();
+		g.ReportClasses.Delete(IQReportClass.PK.Find(g, "PL"));
+		Assert.Throws<PXException>(() => g.Save.Press());
+	}
 }

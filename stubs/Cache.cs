@@ -80,6 +80,7 @@ namespace PX.Data
 		public bool AllowUpdate { get; set; } = true;
 		public bool AllowDelete { get; set; } = true;
 		public Type GetItemType() => Info.Table;
+		public IEnumerable<string> FieldNames => Fields.Select(f => f.Name).ToList();
 		public IEnumerable<object> Cached => Entries.Select(e => e.Item).ToList();
 		public IEnumerable<object> Inserted => ByStatus(PXEntryStatus.Inserted);
 		public IEnumerable<object> Updated => ByStatus(PXEntryStatus.Updated);

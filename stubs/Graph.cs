@@ -161,6 +161,9 @@ namespace PX.Data
 		public object UID { get; } = Guid.NewGuid();
 		public bool IsImport { get; set; }
 		public PXCache PrimaryCache => Views.FirstOrDefault()?.Cache;
+		/// <summary>The graph's and its extensions' commands by name, as the toolbar lists them.</summary>
+		public IEnumerable<(string Name, PXAction Action)> CommandList => Parts.SelectMany(p => p.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance)
+			.Where(f => typeof(PXAction).IsAssignableFrom(f.FieldType)).Select(f => (f.Name, (PXAction)f.GetValue(p)))).ToList();
 		internal PXCache ActionCache(Type t) => t == null ? PrimaryCache : Caches[t];
 
 		public static T CreateInstance<T>() where T : PXGraph, new() => new T();

@@ -8,13 +8,6 @@ public class ReportClassTests
 {
 	public ReportClassTests() => PXDatabase.Clear();
 
-	static Dictionary<string, object> Map(params (string, object)[] items)
-	{
-		var d = new Dictionary<string, object>();
-		foreach (var (k, v) in items) d[k] = v;
-		return d;
-	}
-
 	[Fact]
 	public void ClassesAreAddedEditedAndDeletedBehindTheLicenceLock()
 	{
@@ -34,7 +27,7 @@ public class ReportClassTests
 		Assert.Equal("GL", stored.Type);
 		g2.ReportClasses.Cache.RaiseRowSelected(stored);
 		Assert.False(g2.ReportClasses.Cache.GetStateExt(stored, "ReportClassCode").Enabled);
-		g2.ReportClasses.Cache.Update(Map(("ReportClassCode", "PL")), Map(("Description", "Profit & Loss")));
+		g2.ReportClasses.Cache.Update(GroupSetTests.Map(("ReportClassCode", "PL")), GroupSetTests.Map(("Description", "Profit & Loss")));
 		g2.ReportClasses.Delete(IQReportClass.PK.Find(g2, "BS"));
 		g2.Save.Press();
 

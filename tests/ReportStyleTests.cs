@@ -65,8 +65,6 @@ public class ReportStyleRuleTests
 {
 	public ReportStyleRuleTests() => PXDatabase.Clear();
 
-	static Dictionary<string, object> Map(params (string, object)[] items) => items.ToDictionary(i => i.Item1, i => i.Item2);
-
 	[Fact]
 	public void RowCodesAreUniqueWithinALevelAndRequired()
 	{
@@ -74,13 +72,13 @@ public class ReportStyleRuleTests
 		var level2 = g.LevelRows.Select().FirstTableItems.Single();
 		Assert.Equal(2, level2.LevelNbr);
 		var second = g.LevelRows.Insert();
-		g.LevelRows.Cache.Update(Map(("ReportStyleCode", "ST1"), ("RowNbr", second.RowNbr)), Map(("RowCode", "A1")));
+		g.LevelRows.Cache.Update(GroupSetTests.Map(("ReportStyleCode", "ST1"), ("RowNbr", second.RowNbr)), GroupSetTests.Map(("RowCode", "A1")));
 		Assert.Null(second.RowCode);
 		Assert.Equal("RowCode A1 already exists for this level.", g.LevelRows.Cache.GetStateExt(second, "RowCode").Error);
 		Assert.Throws<PXRowPersistingException>(() => g.Save.Press());
 		g.Levels.Current = g.Levels.Select().FirstTableItems.First(l => l.LevelNbr == 1);
 		var other = g.LevelRows.Insert();
-		g.LevelRows.Cache.Update(Map(("ReportStyleCode", "ST1"), ("RowNbr", other.RowNbr)), Map(("RowCode", "B1")));
+		g.LevelRows.Cache.Update(GroupSetTests.Map(("ReportStyleCode", "ST1"), ("RowNbr", other.RowNbr)), GroupSetTests.Map(("RowCode", "B1")));
 		Assert.Equal("B1", other.RowCode);
 	}
 

@@ -276,8 +276,7 @@ namespace PX.Data
 			{
 				try
 				{
-					var v = Verify(row, f, f.Get(row), f.Get(old), external, out bool cancel);
-					f.Set(row, cancel ? f.Get(old) : v);
+					f.Set(row, Verify(row, f, f.Get(row), f.Get(old), external));
 				}
 				catch (PXSetPropertyException ex) when (external)
 				{
@@ -296,11 +295,10 @@ namespace PX.Data
 			return e.Item;
 		}
 
-		object Verify(object row, CacheField f, object value, object old, bool external, out bool cancel)
+		object Verify(object row, CacheField f, object value, object old, bool external)
 		{
 			var up = Raise("FieldUpdating", f.Name, new PXEventArgs { Row = row, NewValue = value, OldValue = old });
 			var args = Raise("FieldVerifying", f.Name, new PXEventArgs { Row = row, NewValue = up.NewValue, OldValue = old, ExternalCall = external });
-			cancel = args.Cancel && Same(args.NewValue, old);
 			if (!args.Cancel && external && args.NewValue != null && f.Attributes.OfType<PXSelectorAttribute>().Any()
 				&& !SelectorRows(f.Name, row).Any(r => Bql.Normalize(Dac.Get(r, Selector(f).SearchField)) == Bql.Normalize(args.NewValue)))
 				throw new PXSetPropertyException("'{0}' cannot be found in the system.", args.NewValue);
@@ -371,8 +369,7 @@ namespace PX.Data
 		{
 			var f = Field(name);
 			var old = f.Get(row);
-			var v = Verify(row, f, value, old, false, out bool cancel);
-			if (cancel) return;
+			var v = Verify(row, f, value, old, false);
 			f.Set(row, v);
 			var e = Entries.FirstOrDefault(x => ReferenceEquals(x.Item, row));
 			if (e != null) f.Set(e.Last, v);

@@ -337,15 +337,12 @@ namespace PX.Data
 		/// <summary>PXParent: children whose parent select finds this row are deleted through their caches.</summary>
 		void DeleteChildren(object parent)
 		{
-			foreach (var child in Dac.AllTypes().Where(t => typeof(IBqlTable).IsAssignableFrom(t) && !t.IsAbstract && t.GetProperties().Any(p => p.IsDefined(typeof(PXParentAttribute), true))))
-				foreach (var select in Dac.Of(child).Fields.SelectMany(f => f.Attributes.OfType<PXParentAttribute>()).Select(p => p.Select)
-					.Where(s => s.GetGenericArguments()[0] == Info.Table))
-				{
-					var cache = Graph.Caches[child];
-					var cmd = Bql.Parse(select);
-					foreach (var row in cache.ReadAll())
-						if (cmd.Where.Eval(new Ctx { Graph = Graph, Currents = cache.Own(row), Rows = { [Info.Table] = parent } })) cache.Delete(row);
-				}
+			foreach (var (child, where) in Dac.Children(Info.Table))
+			{
+				var cache = Graph.Caches[child];
+				foreach (var row in cache.ReadAll())
+					if (Dac.IsChild(Graph, where, child, row, parent)) cache.Delete(row);
+			}
 		}
 
 		public void Clear()

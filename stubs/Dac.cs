@@ -60,6 +60,33 @@ namespace PX.Data
 			return allTypes;
 		}
 
+		static readonly Dictionary<Type, List<(Type Child, Cond Where)>> children = new Dictionary<Type, List<(Type, Cond)>>();
+		static List<PX.Data.ReferentialIntegrity.Attributes.KeyReference> foreignKeys;
+
+		/// <summary>PXParent: the tables whose parent select names this table, with that select's condition.</summary>
+		internal static List<(Type Child, Cond Where)> Children(Type parent)
+		{
+			lock (children)
+			{
+				if (!children.TryGetValue(parent, out var list))
+					children[parent] = list = AllTypes().Where(t => typeof(IBqlTable).IsAssignableFrom(t) && !t.IsAbstract && t.GetProperties().Any(p => p.IsDefined(typeof(PXParentAttribute), true)))
+						.SelectMany(t => Of(t).Fields.SelectMany(f => f.Attributes.OfType<PXParentAttribute>()).Where(a => a.Select.GetGenericArguments()[0] == parent)
+							.Select(a => (t, Bql.Parse(a.Select).Where))).ToList();
+				return list;
+			}
+		}
+
+		/// <summary>Whether the parent select of a child row finds the parent row.</summary>
+		internal static bool IsChild(PXGraph graph, Cond where, Type child, object row, object parent)
+			=> where.Eval(new Ctx { Graph = graph, Currents = new Dictionary<Type, object> { { child, row } }, Rows = { [parent.GetType()] = parent } });
+
+		/// <summary>Every key that a PXForeignReference declares.</summary>
+		internal static List<PX.Data.ReferentialIntegrity.Attributes.KeyReference> ForeignKeys()
+			=> foreignKeys ??= AllTypes().Where(t => typeof(IBqlTable).IsAssignableFrom(t) || typeof(PXCacheExtension).IsAssignableFrom(t))
+				.SelectMany(t => t.GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+				.SelectMany(p => p.GetCustomAttributes<PX.Data.ReferentialIntegrity.Attributes.PXForeignReferenceAttribute>())
+				.Select(a => (PX.Data.ReferentialIntegrity.Attributes.KeyReference)Activator.CreateInstance(a.Key)).ToList();
+
 		internal static bool Active(Type t)
 		{
 			var m = t.GetMethod("IsActive", BindingFlags.Public | BindingFlags.Static);

@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using PX.Data.ReferentialIntegrity.Attributes;
 
 namespace PX.Data
 {
@@ -243,10 +242,7 @@ namespace PX.Data
 		static void CheckReferences(PXCache cache, object row)
 		{
 			var table = cache.GetItemType();
-			foreach (var key in Dac.AllTypes().Where(t => typeof(IBqlTable).IsAssignableFrom(t) || typeof(PXCacheExtension).IsAssignableFrom(t))
-				.SelectMany(t => t.GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
-				.SelectMany(p => p.GetCustomAttributes<PXForeignReferenceAttribute>()).Select(a => (KeyReference)Activator.CreateInstance(a.Key))
-				.Where(k => k.Parent == table))
+			foreach (var key in Dac.ForeignKeys().Where(k => k.Parent == table))
 			{
 				var values = key.ParentFields.Select(f => Dac.Get(row, f)).ToArray();
 				var child = key.Child;

@@ -64,12 +64,8 @@ namespace PX.DbServices
 			try
 			{
 				var head = records.First(r => r.GetType() == rows[0].Table);
-				foreach (var child in records.Select(r => r.GetType()).Distinct().Where(t => t != head.GetType()))
-					foreach (var select in Dac.Of(child).Fields.SelectMany(f => f.Attributes.OfType<PXParentAttribute>()).Select(p => p.Select).Where(s => s.GetGenericArguments()[0] == head.GetType()))
-					{
-						var cmd = Bql.Parse(select);
-						PXDatabase.Rows(child).RemoveAll(r => cmd.Where.Eval(new Ctx { Graph = graph, Currents = new Dictionary<Type, object> { { child, r } }, Rows = new Dictionary<Type, object> { { head.GetType(), head } } }));
-					}
+				foreach (var (child, where) in Dac.Children(head.GetType()).Where(c => records.Any(r => r.GetType() == c.Child)))
+					PXDatabase.Rows(child).RemoveAll(r => Dac.IsChild(graph, where, child, r, head));
 				foreach (var rec in records)
 				{
 					var stored = PXDatabase.Rows(rec.GetType());

@@ -427,44 +427,46 @@ namespace PX.CS.IQFR
 			//All Manual Rows which contain the old Row Code within the same Row Set
 			var manualRows = oldRows.Values
 				.RowCast<RMRow>()
-				.Where(r => r.GetExtension<IQRMRowExt>().UsrIQManual == true)
-				.Select(r => new RMRow { RowSetCode = r.RowSetCode, RowNbr = r.RowNbr, Formula = r.Formula })
+				.Where(r => r.GetExtension<IQRMRowExt>().UsrIQManual == true && r.Formula != null)
+				.Select(r => new RMRow { RowSetCode = r.RowSetCode, RowNbr = r.RowNbr, RowCode = r.RowCode, Formula = r.Formula })
 				.ToList();
-			if (manualRows.Count != 0)
+			// Each "@code" and each manual row's own code are mapped once from the codes that the
+			// rows had before this regeneration, so classes that swap codes keep apart.
+			var newCodes = new Dictionary<string, string>();
+			foreach (var classRowCode in oldClassRowCodes)
 			{
-				foreach (var classRowCode in oldClassRowCodes)
+				// A class that is no longer generated maps to a null code. References are then
+				// replaced by a bare "@".
+				classRowCodes.TryGetValue(classRowCode.Value, out var newCode);
+				if (classRowCode.Key != newCode)
 				{
-					// A class that is no longer generated maps to a null code. References are then
-					// replaced by a bare "@".
-					classRowCodes.TryGetValue(classRowCode.Value, out var newCode);
-					var oldCode = classRowCode.Key;
-					if (oldCode != newCode)
-					{
-						foreach (var row in manualRows.Where(r => r.Formula.Contains("@" + oldCode)))
-						{
-							var newRow = RMRow.PK.Find(Base, row.RowSetCode, row.RowNbr);
-							newRow.Formula = newRow.Formula.Replace("@" + oldCode, "@" + newCode);
-							if (newCode != null)
-							{
-								int i = 0;
-								var json = newRow.RowCode.ToCharArray();
-								// Overwrites the leading characters of the manual row's code with
-								// the new code for as long as they match the old code. For
-								// example, with old code "0102" and new code "0103", row code
-								// "0102X" becomes "0103X". The loop stops at the first character
-								// that differs or when either the row code or the new code runs
-								// out.
-								while (i < newRow.RowCode.Length && i < newCode.Length && newRow.RowCode[i] == oldCode[i])
-								{
-									json[i] = newCode[i];
-									i++;
-								}
-								newRow.RowCode = new string(json);
-							}
-							Base.Rows.Update(newRow);
-						}
-					}
+					newCodes.Add(classRowCode.Key, newCode);
 				}
+			}
+			foreach (var row in manualRows)
+			{
+				var named = newCodes.Where(c => row.Formula.Contains("@" + c.Key)).OrderByDescending(c => c.Key.Length).ToList();
+				if (named.Count == 0)
+					continue;
+				var newRow = RMRow.PK.Find(Base, row.RowSetCode, row.RowNbr);
+				newRow.Formula = Regex.Replace(row.Formula, "@(" + string.Join("|", named.Select(c => Regex.Escape(c.Key))) + ")", m => "@" + newCodes[m.Groups[1].Value]);
+				// The leading characters of the manual row's code that match the old code of the
+				// class it follows most closely are overwritten with the new code. For example,
+				// with old code "0102" and new code "0103", row code "0102X" becomes "0103X".
+				int Lead(string code)
+				{
+					int i = 0;
+					while (i < row.RowCode.Length && i < code.Length && row.RowCode[i] == code[i])
+						i++;
+					return i;
+				}
+				var (oldCode, newCode) = named.Where(c => c.Value != null).OrderByDescending(c => Lead(c.Key)).FirstOrDefault();
+				if (newCode != null)
+				{
+					int n = Math.Min(Lead(oldCode), newCode.Length);
+					newRow.RowCode = newCode.Substring(0, n) + row.RowCode.Substring(n);
+				}
+				Base.Rows.Update(newRow);
 			}
 
 			// BaseRowCode is cleared on rows that have no generated base mapping, and set to the
@@ -634,18 +636,24 @@ namespace PX.CS.IQFR
 						|| (group.LevelNbr != 1 && groups.Where(g => g.ParentGroupID == group.ParentGroupID).Max(g => g.SortOrder) == group.SortOrder)
 						|| (string.IsNullOrEmpty(group.Subtotal) && group.Formula == null);
 					var lnk = levelLinked[group.LevelNbr.Value] ? null : levelTotal[group.LevelNbr.Value];
+					// A group with no child groups and no classes only emits its "99" row, and
+					// its "98" total row when it has no formula. Other sections would be
+					// empty.
+					bool skipped(IQReportStyleRow l) => suppressLast && l.Section == "99"
+						|| !hasChildren && classCount <= 0 && l.Section != "99"
+							&& !(l.Section == "98" && (l.RowType == 3 || l.RowType == 44) && group.Formula == null);
 					foreach (var l in styleRows.Where(l => l.LevelNbr == group.LevelNbr && l.Section != "11" && l.IsActive == true).OrderBy(l => l.RowCode))
 					{
 						levelCodes[group.LevelNbr.Value] = l.Section;
-						if (suppressLast && l.Section == "99")
+						if (skipped(l))
 							continue;
-						// A group with no child groups and no classes only emits its "99" row, and
-						// its "98" total row when it has no formula. Other sections would be
-						// empty.
-						if (!hasChildren && classCount <= 0 && l.Section != "99"
-							&& !(l.Section == "98" && (l.RowType == 3 || l.RowType == 44) && group.Formula == null))
-							continue;
-						var newrow = AddRow(l, group, string.Join("", levelCodes), null, ref totalFormula, lnk, dsValues, levelUppercase[group.LevelNbr.Value], group.BaseRowCode);
+						// The row links to the group's own row that the link names, in that row's
+						// section. Where the group emits no such row, the row gets no link.
+						var link = styleRows.FirstOrDefault(s => s.LevelNbr == group.LevelNbr && s.Section != "11" && s.RowCode == (l.LinkedRowCode ?? lnk) && !skipped(s));
+						var levelRow = (IQReportStyleRow)Base.Caches[typeof(IQReportStyleRow)].CreateCopy(l);
+						levelRow.LinkedRowCode = link?.RowCode;
+						var linkPrefix = string.Join("", levelCodes.Select((code, i) => i == group.LevelNbr ? link?.Section : code));
+						var newrow = AddRow(levelRow, group, string.Join("", levelCodes), null, ref totalFormula, null, dsValues, levelUppercase[group.LevelNbr.Value], group.BaseRowCode, linkPrefix);
 						if (l.RowType == 3 || group.Formula != null && l.RowType == 33)
 						{
 							// This row code is what "[Group]" in formulas and base row codes
@@ -756,7 +764,7 @@ namespace PX.CS.IQFR
 			return (int)Lower < (int)Higher ? 2 : 1;
 		}
 
-		public RMRow AddRow(IQReportStyleRow levelRow, IQReportGroup group, string prefix, PX.Objects.GL.AccountClass accountClass, ref string totalFormula, string linkedRowCode, IQRMDataSourceValues overrideDS, bool Uppercase, string baseRowcode)
+		public RMRow AddRow(IQReportStyleRow levelRow, IQReportGroup group, string prefix, PX.Objects.GL.AccountClass accountClass, ref string totalFormula, string linkedRowCode, IQRMDataSourceValues overrideDS, bool Uppercase, string baseRowcode, string linkPrefix = null)
 		{
 			var groupType = accountClass != null ? groupTypes[group.GroupID.Value] : groupTypes[group.ParentGroupID.Value];
 			var acctType = accountClass != null ? accountClass.Type : groupTypes[group.GroupID.Value];
@@ -817,7 +825,7 @@ namespace PX.CS.IQFR
 
 			if (c.LinkedRowCode != null && c.RowType != 0)
 			{
-				c.LinkedRowCode = prefix + c.LinkedRowCode;
+				c.LinkedRowCode = (linkPrefix ?? prefix) + c.LinkedRowCode;
 			}
 			else if (linkedRowCode != null && c.RowType != 0)
 			{

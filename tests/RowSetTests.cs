@@ -103,6 +103,10 @@ public class RowSetTests
 		Assert.Equal("010100D", Code("020102T").BaseRowCode);
 		Assert.Equal("019800T", Code("020198T").BaseRowCode);
 		Assert.Equal("010100T", Code("010100A").LinkedRowCode);
+		Assert.Equal("019800T", Code("010000A").LinkedRowCode);
+		Assert.Equal("020198T", Code("020100A").LinkedRowCode);
+		Assert.Null(Code("039900S").LinkedRowCode);
+		Assert.All(rows.Where(r => r.LinkedRowCode != null), r => Code(r.LinkedRowCode));
 		Assert.Equal(new[] { "010100D", "010200D", "020101D", "020102D" }, rows.Where(r => Source(g, r).GetExtension<RMDataSourceGL>().AccountClassID != null).Select(r => r.RowCode));
 		Assert.Equal("SALES", Source(g, Code("010100D")).GetExtension<RMDataSourceGL>().AccountClassID);
 		Assert.Equal("A", Source(g, Code("020101D")).Expand);
@@ -131,6 +135,8 @@ public class RowSetGenerationRuleTests
 		var caption = RowSetTests.Rows(g).Single(r => r.RowCode == "010000A");
 		var manual = g.Rows.Insert(new RMRow { RowCode = "010200X", Formula = "=@010200D*2" });
 		Assert.True(manual.GetExtension<IQRMRowExt>().UsrIQManual);
+		g.Rows.Insert(new RMRow { RowCode = "010100Y", Formula = "=@010100D-@010200D" });
+		g.Rows.Insert(new RMRow { RowCode = "000000C", Description = "Caption" });
 		g.Save.Press();
 
 		gs.ReportGroupSet.Cache.RaiseRowSelected(gs.ReportGroupSet.Current);
@@ -146,9 +152,9 @@ public class RowSetGenerationRuleTests
 		Assert.Equal("Services", rows.Single(r => r.RowCode == "010100D").Description);
 		Assert.Equal("Sales", rows.Single(r => r.RowCode == "010200D").Description);
 		Assert.DoesNotContain(rows, r => r.RowCode.StartsWith("020102"));
-		var remapped = rows.Single(r => r.GetExtension<IQRMRowExt>().UsrIQManual == true);
-		Assert.Equal("010100X", remapped.RowCode);
-		Assert.Equal("=@010100D*2", remapped.Formula);
+		var remapped = rows.Where(r => r.GetExtension<IQRMRowExt>().UsrIQManual == true).ToList();
+		Assert.Equal(new[] { "000000C", "010100X", "010200Y" }, remapped.Select(r => r.RowCode));
+		Assert.Equal(new[] { null, "=@010100D*2", "=@010200D-@010100D" }, remapped.Select(r => r.Formula));
 		Assert.Equal(caption.StyleID, rows.Single(r => r.RowCode == "010000A").StyleID);
 	}
 

@@ -529,6 +529,8 @@ namespace PX.CS.IQFR
                 if (SelectedParentFolders.View.Answer == WebDialogResult.None) SelectedParentFolders.Current.GroupID = node.ParentGroupID;
                 if (SelectedParentFolders.AskExt() == WebDialogResult.OK)
                 {
+                    // The move works on a copy, so that a refusal leaves the cached group as it was.
+                    node = (IQReportGroup)Folders.Cache.CreateCopy(node);
                     // The last existing child of the target, by sort order. The moved group goes
                     // after it and takes its level.
                     IQReportGroup parentNode = (IQReportGroup)PXSelect<IQReportGroup,

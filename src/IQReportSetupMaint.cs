@@ -646,15 +646,19 @@ namespace PX.CS.IQFR
         public virtual IEnumerable importPresets(PXAdapter adapter)
         {
             // The import runs as a long operation, and the code waits for it to finish, so the
-            // redirect prompt below can use its result.
-            PXLongOperation.StartOperation(this, () =>
+            // redirect prompt below can use its result. It runs on the first press only: the
+            // answer to the prompt presses the action again.
+            if (Activation.View.Answer == WebDialogResult.None)
             {
-                ImportPresetData(ImportList.Cache.Cached.RowCast<IQPresetData>()
-                                                    .Where(r => r.Selected == true)
-                                                    .OrderBy(r => GetInsertOrder(r.TableName)).ToList(),
-                                                    ImportFilter.Current);
-            });
-            PXLongOperation.WaitCompletion(this.UID);
+                PXLongOperation.StartOperation(this, () =>
+                {
+                    ImportPresetData(ImportList.Cache.Cached.RowCast<IQPresetData>()
+                                                        .Where(r => r.Selected == true)
+                                                        .OrderBy(r => GetInsertOrder(r.TableName)).ToList(),
+                                                        ImportFilter.Current);
+                });
+                PXLongOperation.WaitCompletion(this.UID);
+            }
             // Chooses the group set to open after the import: the P&L one chosen in the filter,
             // otherwise another candidate, and otherwise any ticked group set.
             IQPresetData record = ImportList.Cache.Cached.RowCast<IQPresetData>()

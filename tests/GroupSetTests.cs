@@ -100,6 +100,21 @@ public class GroupSetRuleTests
 {
 	public GroupSetRuleTests() { PXDatabase.Clear(); Data.Accounts(); }
 
+	[Fact]
+	public void RefusedMoveLeavesTheGroup()
+	{
+		ReportStyleTests.Style("ST1", 3);
+		var g = GroupSetTests.NewSet("GS1", "ST1");
+		var result = GroupSetTests.Add(g, (IQReportGroup)g.Folders.Select(), "Result");
+		var duty = GroupSetTests.Add(g, GroupSetTests.Add(g, result, "Tax", next: true), "Duty");
+		g.Folders.Current = result;
+		g.SelectedParentFolders.Current.GroupID = duty.GroupID;
+		g.SelectedParentFolders.View.Answer = WebDialogResult.OK;
+		Assert.Throws<PXException>(() => g.MoveReportGroup.Press());
+		var kept = g.Folders.Select(0).FirstTableItems.First();
+		Assert.Equal(("Result", 0, 1, 1), (kept.Description, kept.ParentGroupID, kept.LevelNbr, kept.SortOrder));
+	}
+
 	static void Rename(IQReportGroupSetMaint g, IQReportGroup group, string name)
 		=> g.Folders.Cache.Update(GroupSetTests.Map(("ReportGroupSetCode", group.ReportGroupSetCode), ("GroupID", group.GroupID)), GroupSetTests.Map(("Description", name)));
 

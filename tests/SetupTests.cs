@@ -52,6 +52,14 @@ public class PresetTests
 
 	static List<T> All<T>() where T : class, IBqlTable, new() => PXSelect<T>.Select(new PXGraph()).FirstTableItems.ToList();
 
+	/// <summary>Import Data as the UI presses it: the prompt, then the answer pressing the action again.</summary>
+	static PXRedirectRequiredException Import(IQReportSetupMaint g)
+	{
+		Assert.Throws<PXDialogRequiredException>(() => g.ImportPresets.Press());
+		g.Activation.View.Answer = WebDialogResult.OK;
+		return Assert.Throws<PXRedirectRequiredException>(() => g.ImportPresets.Press());
+	}
+
 	[Fact]
 	public void ImportPresetsAndOpenTheGroupSetScreen()
 	{
@@ -61,8 +69,7 @@ public class PresetTests
 		Assert.Equal(18, list.Count);
 		Assert.All(list, p => Assert.True(p.Selected));
 		Assert.Equal(new[] { 1, 1, 1, 2, 3, 3, 3, 4, 4, 4, 4, 4, 5, 6, 6, 6, 6, 6 }, list.Select(p => p.SortOrder.Value));
-		g.Activation.View.Answer = WebDialogResult.OK;
-		var redirect = Assert.Throws<PXRedirectRequiredException>(() => g.ImportPresets.Press());
+		var redirect = Import(g);
 		Assert.Equal("IQPLEB", ((IQReportGroupSetMaint)redirect.Graph).ReportGroupSet.Current.ReportGroupSetCode);
 
 		Assert.Equal(3, All<IQReportClass>().Count);
@@ -83,8 +90,7 @@ public class PresetTests
 		again.ImportFilter.Current.UpdateExisting = true;
 		again.ImportFilter.Update(again.ImportFilter.Current);
 		Assert.All(again.ImportList.Select().FirstTableItems, p => Assert.True(p.Selected));
-		again.Activation.View.Answer = WebDialogResult.OK;
-		Assert.Throws<PXRedirectRequiredException>(() => again.ImportPresets.Press());
+		Import(again);
 		Assert.Equal(rows, All<RMRow>().Count);
 		Assert.Equal(12, All<IQReportStyleRow>().Count);
 		Assert.Equal(5, All<RolesInGraph>().Count(r => r.ScreenID == "RM000001"));

@@ -98,6 +98,11 @@ namespace PX.Data
 				if (a is IPXFieldDefaultingSubscriber d) AddHandler("FieldDefaulting", a.FieldName, (c, e) => d.FieldDefaulting(c, (PXFieldDefaultingEventArgs)e));
 				if (a is IPXRowInsertedSubscriber ins) AddHandler("RowInserted", null, (c, e) => ins.RowInserted(c, (PXRowInsertedEventArgs)e));
 				if (a is IPXRowSelectedSubscriber sel) AddHandler("RowSelected", null, (c, e) => sel.RowSelected(c, (PXRowSelectedEventArgs)e));
+				if (a is PXSelectorAttribute s && s.SubstituteKey != null)
+				{
+					AddHandler("FieldUpdating", a.FieldName, (c, e) => e.NewValue = c.Substitute(s, e.Row, e.NewValue, true));
+					AddHandler("FieldSelecting", a.FieldName, (c, e) => e.ReturnValue = c.Substitute(s, e.Row, e.ReturnValue, false));
+				}
 			}
 			foreach (var a in Fields.SelectMany(f => f.Attributes).ToList()) a.CacheAttached(this);
 		}
@@ -274,14 +279,16 @@ namespace PX.Data
 			var changed = new List<CacheField>();
 			foreach (var f in Fields.Where(f => !Same(f.Get(row), f.Get(old))))
 			{
+				// While the field is verified, the row still holds its old value.
+				var value = f.Get(row);
+				f.Set(row, f.Get(old));
 				try
 				{
-					f.Set(row, Verify(row, f, f.Get(row), f.Get(old), external));
+					f.Set(row, Verify(row, f, value, f.Get(old), external));
 				}
 				catch (PXSetPropertyException ex) when (external)
 				{
-					RaiseExceptionHandling(f.Name, e.Item, f.Get(row), ex);
-					f.Set(row, f.Get(old));
+					RaiseExceptionHandling(f.Name, e.Item, value, ex);
 				}
 				if (!Same(f.Get(row), f.Get(old))) changed.Add(f);
 			}
@@ -310,6 +317,16 @@ namespace PX.Data
 			var s = f.Attributes.OfType<PXSelectorAttribute>().Last().Search;
 			var search = s.IsGenericType ? s : typeof(Search<>).MakeGenericType(s);
 			return (Bql.Parse(search), search.GetGenericArguments()[0]);
+		}
+
+		/// <summary>SubstituteKey: a typed or imported name becomes the key of the record found (none is refused); the state shows the name.</summary>
+		object Substitute(PXSelectorAttribute s, object row, object value, bool toKey)
+		{
+			if (value == null || toKey && !(value is string)) return value;
+			var key = Selector(Field(s.FieldName)).SearchField;
+			var found = SelectorRows(s.FieldName, row).FirstOrDefault(r => Bql.Normalize(Dac.Get(r, toKey ? s.SubstituteKey : key)) == Bql.Normalize(value));
+			if (found == null && toKey) throw new PXSetPropertyException("'{0}' cannot be found in the system.", value);
+			return found == null ? value : Dac.Get(found, toKey ? key : s.SubstituteKey);
 		}
 
 		internal List<object> SelectorRows(string field, object row)

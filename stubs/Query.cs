@@ -190,7 +190,9 @@ namespace PX.Data
 			if (typeof(IBqlField).IsAssignableFrom(t))
 			{
 				var f = new FieldRef(t);
-				return c => c.Rows.TryGetValue(f.Table, out var row) ? f.Get(row) : CurrentValue(c, t);
+				// A field declared on a base DAC reads the row of a DAC derived from it.
+				return c => c.Rows.TryGetValue(f.Table, out var row) || (row = c.Rows.FirstOrDefault(r => f.Table.IsAssignableFrom(r.Key)).Value) != null
+					? f.Get(row) : CurrentValue(c, t);
 			}
 			var name = Def(t);
 			var field = t.GetGenericArguments()[0];

@@ -104,7 +104,7 @@ public class DataSourceTextTests
 public class UnitDataSourceTests
 {
 	[Fact]
-	public void UnitsAreReadWithTheirDataSourcesBranchRange()
+	public void UnitsOfAUnitSetAreReadWithTheirDataSourcesBranchRange()
 	{
 		PXDatabase.Clear();
 		var g = new PXGraph();
@@ -113,8 +113,9 @@ public class UnitDataSourceTests
 		ds.GetExtension<RMDataSourceGL>().EndBranch = "B9";
 		g.Caches[typeof(RMUnit)].Insert(new RMUnit { UnitSetCode = "U", UnitCode = "A", DataSourceID = ds.DataSourceID });
 		g.Caches[typeof(RMUnit)].Insert(new RMUnit { UnitSetCode = "U", UnitCode = "B" });
+		g.Caches[typeof(RMUnit)].Insert(new RMUnit { UnitSetCode = "V", UnitCode = "C", DataSourceID = ds.DataSourceID });
 		g.Persist();
-		var unit = PXSelect<IQRMUnitDataSource>.Select(new PXGraph()).FirstTableItems.Single();
+		var unit = PXSelect<IQRMUnitDataSource, Where<IQRMUnitDataSource.unitSetCode, Equal<Required<IQRMUnitDataSource.unitSetCode>>>>.Select(new PXGraph(), "U").FirstTableItems.Single();
 		Assert.Equal(("A", "B1", "B9"), (unit.UnitCode, unit.StartBranch, unit.EndBranch));
 	}
 }

@@ -192,14 +192,18 @@ public class GroupClassTests
 		Set(g, "COGS", "GroupID", expenses.GroupID);
 		Assert.Equal("SALES1 SERVICES2", Orders(g, income.GroupID));
 		Assert.Equal("COGS1", Orders(g, expenses.GroupID));
+		var cogs = Ui(g, "COGS");
+		Set(g, "COGS", "AccountClassID", "WAGES");
+		Assert.Equal("COGS", cogs.AccountClassID);
 		GroupSetTests.Tick(g, income, "SERVICES", false);
 		Assert.Null(g.GetGroupClass("SERVICES"));
 		GroupSetTests.Tick(g, root, "SALES");
 		Assert.Null(g.GetGroupClass("SALES"));
 
 		PXImportAttribute.Import(g.GroupClassesUI, new[] {
-			((System.Collections.IDictionary)GroupSetTests.Map(("AccountClassID", "WAGES")), (System.Collections.IDictionary)GroupSetTests.Map(("GroupID", expenses.GroupID), ("SortOrder", 1))) });
+			((System.Collections.IDictionary)GroupSetTests.Map(("AccountClassID", "WAGES")), (System.Collections.IDictionary)GroupSetTests.Map(("GroupID", "Expenses"), ("SortOrder", 1))) });
 		Assert.Equal("WAGES1 COGS2", Orders(g, expenses.GroupID));
+		Assert.Equal("Expenses", g.GroupClassesUI.Cache.GetStateExt(Ui(g, "WAGES"), "GroupID").Value);
 		g.Save.Press();
 
 		var g2 = PXGraph.CreateInstance<IQReportGroupSetMaint>();

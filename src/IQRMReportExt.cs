@@ -30,7 +30,7 @@ namespace PX.CS.IQFR
 						DescriptionField = typeof(IQReportClass.description))]
 		[PXForeignReference(typeof(FK.ReportClass))]
 		public virtual String UsrIQReportClassCode { get; set; }
-		public abstract class usrIQReportClassCode : PX.Data.BQL.BqlInt.Field<usrIQReportClassCode> { }
+		public abstract class usrIQReportClassCode : PX.Data.BQL.BqlString.Field<usrIQReportClassCode> { }
 		#endregion
 
 		#region RowSetCode

@@ -21,7 +21,7 @@ namespace PX.CS.IQFR
         [PXDefault(PersistingCheck = PXPersistingCheck.Nothing)]
         [PXUIField(DisplayName = "Manual")]
         public virtual bool? UsrIQManual { get; set; }
-        public abstract class usrIQManual : PX.Data.BQL.BqlType<PX.Data.BQL.IBqlString, string>.Field<usrIQManual>
+        public abstract class usrIQManual : PX.Data.BQL.BqlType<PX.Data.BQL.IBqlBool, bool>.Field<usrIQManual>
         {
         }
         #endregion

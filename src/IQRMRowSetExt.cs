@@ -37,7 +37,7 @@ namespace PX.CS.IQFR
 			DescriptionField = typeof(IQReportStyle.description))]
 		[PXForeignReference(typeof(FK.ReportStyle))]
         public virtual string UsrIQReportStyleCode { get; set; }
-        public abstract class usrIQReportStyleCode : PX.Data.BQL.BqlType<PX.Data.BQL.IBqlInt, int>.Field<usrIQReportStyleCode> { }
+        public abstract class usrIQReportStyleCode : PX.Data.BQL.BqlType<PX.Data.BQL.IBqlString, string>.Field<usrIQReportStyleCode> { }
         #endregion
 
         #region UsrIQReportGroupSetCode
@@ -56,7 +56,7 @@ namespace PX.CS.IQFR
 			DescriptionField = typeof(IQReportGroupSet.description))]
 		[PXForeignReference(typeof(FK.ReportGroupSet))]
 		public virtual string UsrIQReportGroupSetCode { get; set; }
-        public abstract class usrIQReportGroupSetCode : PX.Data.BQL.BqlType<PX.Data.BQL.IBqlInt, int>.Field<usrIQReportGroupSetCode> { }
+        public abstract class usrIQReportGroupSetCode : PX.Data.BQL.BqlType<PX.Data.BQL.IBqlString, string>.Field<usrIQReportGroupSetCode> { }
         #endregion
 
         #region UsrIQReportClassCode
@@ -74,7 +74,7 @@ namespace PX.CS.IQFR
 		[PXFormula(typeof(Default<IQRMRowSetExt.usrIQReportGroupSetCode>))]
 		[PXForeignReference(typeof(FK.ReportClass))]
 		public virtual string UsrIQReportClassCode { get; set; }
-		public abstract class usrIQReportClassCode : PX.Data.BQL.BqlType<PX.Data.BQL.IBqlInt, int>.Field<usrIQReportClassCode> { }
+		public abstract class usrIQReportClassCode : PX.Data.BQL.BqlType<PX.Data.BQL.IBqlString, string>.Field<usrIQReportClassCode> { }
 		#endregion
 
 

@@ -1019,6 +1019,7 @@ namespace PX.CS.IQFR
 		{
 			if (srcDataSource != null)
 			{
+				srcDataSource = (RMDataSource)IQDataSource.Cache.CreateCopy(srcDataSource);
 				srcDataSource.DataSourceID = null;
 				return IQDataSource.Insert(srcDataSource);
 			}
@@ -1061,6 +1062,8 @@ namespace PX.CS.IQFR
 			cpm.EndProject = dsValues.EndProject;
 			cpm.StartProjectTask = dsValues.StartProjectTask;
 			cpm.EndProjectTask = dsValues.EndProjectTask;
+			cpm.StartAccountGroup = dsValues.StartAccountGroup;
+			cpm.EndAccountGroup = dsValues.EndAccountGroup;
 			cpm.StartInventory = dsValues.StartInventory;
 			cpm.EndInventory = dsValues.EndInventory;
 			ds = IQDataSource.Update(ds);
@@ -1086,6 +1089,7 @@ namespace PX.CS.IQFR
 			RMStyle rmstyle = IQStyle.Select(styleID);
 			if (rmstyle != null)
 			{
+				rmstyle = (RMStyle)IQStyle.Cache.CreateCopy(rmstyle);
 				rmstyle.StyleID = null;
 				rmstyle = IQStyle.Insert(rmstyle);
 				return rmstyle;

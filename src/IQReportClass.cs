@@ -14,7 +14,7 @@ namespace PX.CS.IQFR
 		/// PXReferentialIntegrityCheck blocks deleting a class while other records still refer to
 		/// it.
 		/// </summary>
-		[PXDBString(10, IsUnicode = true, IsKey = true, InputMask = ">aaaaaaaaaaaaaaa")]
+		[PXDBString(10, IsUnicode = true, IsKey = true, InputMask = ">aaaaaaaaaa")]
 		[PXDefault]
 		[PXUIField(DisplayName = "Class ID", Visibility = PXUIVisibility.SelectorVisible)]
 		[PXReferentialIntegrityCheck]

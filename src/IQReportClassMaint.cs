@@ -23,7 +23,7 @@ namespace PX.CS.IQFR
       PXUIFieldAttribute.SetError<IQReportClass.reportClassCode>(e.Cache, e.Row, Licensed ? null : "EFR is not Licensed!");
       // The code is editable only while the row is still Inserted, so once saved the key cannot be
       // renamed.
-      PXUIFieldAttribute.SetEnabled<IQReportClass.reportClassCode>(e.Cache, e.Row, e.Cache.GetStatus(e.Row) == PXEntryStatus.Inserted);
+      PXUIFieldAttribute.SetEnabled<IQReportClass.reportClassCode>(e.Cache, e.Row, e.Row != null && e.Cache.GetStatus(e.Row) == PXEntryStatus.Inserted);
     }
   }
 }

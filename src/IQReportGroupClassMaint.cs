@@ -14,7 +14,7 @@ namespace PX.CS.IQFR
 		/// The key is the pair of group set code and account class, so one account class can sit in
 		/// at most one group per group set. PK.Find needs both values.
 		/// </summary>
-		public abstract class reportGroupSetCode : PX.Data.BQL.BqlInt.Field<reportGroupSetCode> { }
+		public abstract class reportGroupSetCode : PX.Data.BQL.BqlString.Field<reportGroupSetCode> { }
 		/// <summary>
 		/// Taken from the current IQReportGroupSet record, so rows inserted under a set get its
 		/// code without the caller setting it.

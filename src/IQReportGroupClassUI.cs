@@ -50,8 +50,8 @@ namespace PX.CS.IQFR
 		public abstract class groupID : PX.Data.BQL.BqlInt.Field<groupID> { }
 
 		/// <summary>
-		/// GroupID, SortOrder, Subtotal, Selected and GroupSortOrder are unbound and come back
-		/// empty from the query, so graph code has to fill them. The selector filters on the
+		/// GroupID, SortOrder, Subtotal, Selected, GroupSortOrder and BaseRowCode are unbound and
+		/// come back empty from the query, so graph code has to fill them. The selector filters on the
 		/// current IQReportGroupSet, so a group set must be current for it to offer any groups.
 		/// </summary>
 		[PXInt()]
@@ -81,7 +81,7 @@ namespace PX.CS.IQFR
 		public virtual Boolean? Selected { get; set; }
 		#endregion
 		#region AccountCount
-		public abstract class accountCount : PX.Data.BQL.BqlString.Field<accountCount> { }
+		public abstract class accountCount : PX.Data.BQL.BqlInt.Field<accountCount> { }
 
 		/// <summary>
 		/// Mapped onto Account.accountID, but it receives the aggregated count of active accounts,
@@ -100,7 +100,7 @@ namespace PX.CS.IQFR
 		#endregion
 		#region BaseRowCode
 		public abstract class baseRowCode : PX.Data.BQL.BqlString.Field<baseRowCode> { }
-		[PXDBString(191, InputMask = "", IsUnicode = true)]
+		[PXString(191, InputMask = "", IsUnicode = true)]
 		[PXUIField(DisplayName = "Base Row", Visibility = PXUIVisibility.SelectorVisible)]
 		public virtual String BaseRowCode { get; set; }
         #endregion

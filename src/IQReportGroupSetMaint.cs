@@ -473,7 +473,7 @@ namespace PX.CS.IQFR
             IQReportGroup lowernode = PXSelect<IQReportGroup,
                   Where<IQReportGroup.reportGroupSetCode, Equal<Current<IQReportGroupSet.reportGroupSetCode>>,
                   And<IQReportGroup.parentGroupID, Equal<Required<IQReportGroup.parentGroupID>>, And<IQReportGroup.sortOrder, Greater<Required<IQReportGroup.sortOrder>>>>>,
-                  OrderBy<Asc<IQReportGroup.sortOrder>>>.SelectSingleBound(this, null, Folders.Current.ParentGroupID, Folders.Current.SortOrder);
+                  OrderBy<Asc<IQReportGroup.sortOrder>>>.SelectSingleBound(this, null, current?.ParentGroupID, current?.SortOrder);
 
             if (lowernode != null && current != null)
             {
@@ -499,7 +499,7 @@ namespace PX.CS.IQFR
             IQReportGroup uppernode = (IQReportGroup)PXSelect<IQReportGroup,
                   Where<IQReportGroup.reportGroupSetCode, Equal<Current<IQReportGroupSet.reportGroupSetCode>>,
                   And<IQReportGroup.parentGroupID, Equal<Required<IQReportGroup.parentGroupID>>, And<IQReportGroup.sortOrder, Less<Required<IQReportGroup.sortOrder>>>>>,
-                  OrderBy<Desc<IQReportGroup.sortOrder>>>.SelectSingleBound(this, null, Folders.Current.ParentGroupID, Folders.Current.SortOrder);
+                  OrderBy<Desc<IQReportGroup.sortOrder>>>.SelectSingleBound(this, null, current?.ParentGroupID, current?.SortOrder);
 
             if (uppernode != null && current != null)
             {

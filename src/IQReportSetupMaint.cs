@@ -78,7 +78,8 @@ namespace PX.CS.IQFR
                 {
                     IQPresetData row = (IQPresetData)ImportList.Cache.CreateInstance();
                     row.ResourceName = resource;
-                    XmlReader reader = XmlReader.Create(myAssembly.GetManifestResourceStream(resource));
+                    using Stream resourceStream = myAssembly.GetManifestResourceStream(resource);
+                    using XmlReader reader = XmlReader.Create(resourceStream);
                     reader.MoveToContent();
                     reader.ReadToFollowing("relations");
                     row.TableName = reader.GetAttribute("main-table");
@@ -666,7 +667,7 @@ namespace PX.CS.IQFR
             if (record == null)
             {
                 record = ImportList.Cache.Cached.RowCast<IQPresetData>()
-                    .Where(r => r.Selected == true && r.TableName.Substring(0,4) == "IQPL").FirstOrDefault();
+                    .Where(r => r.Selected == true && r.TableName == IQTableName.GroupSet && r.RecordCode.Substring(0,4) == "IQPL").FirstOrDefault();
             }
             if (record == null)
             {
@@ -913,7 +914,8 @@ namespace PX.CS.IQFR
                 // RecordDuplication mode writes the records from the embedded resource over any
                 // with the same keys, which is why existing records get replaced when they are
                 // selected.
-                var result = Graph.ImportEntitiesFromXml(streamToByteArray(Assembly.GetExecutingAssembly().GetManifestResourceStream(ImportRecord.ResourceName)), RecordImportMode.RecordDuplication, out var uploaderProcessResult);
+                using Stream resourceStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(ImportRecord.ResourceName);
+                var result = Graph.ImportEntitiesFromXml(streamToByteArray(resourceStream), RecordImportMode.RecordDuplication, out var uploaderProcessResult);
                 Dictionary<string, object> keyValues = new Dictionary<string, object>();
                 keyValues.Add(ImportRecord.TableName, ImportRecord.RecordCode);
                 // Clears the cached records so that later lookups on this graph read what was just

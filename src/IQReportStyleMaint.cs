@@ -19,7 +19,7 @@ namespace PX.CS.IQFR
       OrderBy<Asc<IQReportStyleRow.rowCode>>> LevelRows;
 
     public PXSelect<IQReportStyleLevel,
-      Where<IQReportStyleLevel.reportStyleCode, Equal<Current<IQReportStyleLevel.reportStyleCode>>>> Levels;
+      Where<IQReportStyleLevel.reportStyleCode, Equal<Current<IQReportStyle.reportStyleCode>>>> Levels;
 
     public PXSelect<RMDataSource, Where<RMDataSource.dataSourceID, Equal<Required<RMDataSource.dataSourceID>>>> DataSource;
 
@@ -221,9 +221,9 @@ namespace PX.CS.IQFR
       DstReportStyle = ReportStyle.Update(DstReportStyle);
       foreach (IQReportStyleRow SrcStyleRow in PXSelect<IQReportStyleRow, Where<IQReportStyleRow.reportStyleCode, Equal<Required<IQReportStyle.reportStyleCode>>>>.Select(this, SrcReportStyle.ReportStyleCode))
       {
-        // The fetched source record is reused as the new row after its keys and NoteID are
-        // cleared, so the copy gets new keys.
-        IQReportStyleRow DstStyleRow = (IQReportStyleRow)SrcStyleRow;
+        // A copy of the fetched source record becomes the new row after its keys and NoteID are
+        // cleared, so the copy gets new keys and the cached source row keeps its own.
+        IQReportStyleRow DstStyleRow = (IQReportStyleRow)LevelRows.Cache.CreateCopy((IQReportStyleRow)SrcStyleRow);
         DstStyleRow.ReportStyleCode = null;
         DstStyleRow.RowNbr = null;
         DstStyleRow.NoteID = null;
@@ -246,8 +246,9 @@ namespace PX.CS.IQFR
       RMDataSource oldDataSource = (RMDataSource)DataSource.Select(dataSourceID);
       if (oldDataSource != null)
       {
-        // Clearing the ID lets the insert assign a new one; a missing source returns null and
-        // leaves the row without a source.
+        // Clearing the ID of a copy lets the insert assign a new one; a missing source returns
+        // null and leaves the row without a source.
+        oldDataSource = (RMDataSource)DataSource.Cache.CreateCopy(oldDataSource);
         oldDataSource.DataSourceID = null;
         oldDataSource = DataSource.Insert(oldDataSource);
         return oldDataSource;
@@ -260,6 +261,7 @@ namespace PX.CS.IQFR
       RMStyle oldStyle = PXResultset<RMStyle>.From(Style.Select(styleID));
       if (oldStyle != null)
       {
+        oldStyle = (RMStyle)Style.Cache.CreateCopy(oldStyle);
         oldStyle.StyleID = null;
         oldStyle = Style.Insert(oldStyle);
         return oldStyle;
@@ -331,10 +333,11 @@ namespace PX.CS.IQFR
       if (updated && ReportStyle.Current != null)
       {
         // Row sets are regenerated only when rows, sources or formats changed, not for header-only
-        // edits.
+        // edits. The code is read now, as the operation may run after Current has changed.
+        string reportStyleCode = ReportStyle.Current.ReportStyleCode;
         PXLongOperation.StartOperation(this, delegate ()
         {
-          RegenerateRowSets(ReportStyle.Current.ReportStyleCode);
+          RegenerateRowSets(reportStyleCode);
         });
       }
     }

@@ -54,7 +54,7 @@ namespace PX.CS.IQFR
 		[PXSelector(typeof(IQReportStyle.reportStyleCode),
 					DescriptionField = typeof(IQReportStyle.description), DirtyRead = true)]
 		public virtual string ReportStyleCode { get; set; }
-		public abstract class reportStyleCode : BqlInt.Field<reportStyleCode> { }
+		public abstract class reportStyleCode : BqlString.Field<reportStyleCode> { }
 		#endregion
 		#region RowNbr
 		/// <summary>
@@ -142,7 +142,7 @@ namespace PX.CS.IQFR
 		[PXDefault(false)]
 		[PXUIField(DisplayName = "Suppress Empty")]
 		public virtual bool? SuppressEmpty { get; set; }
-		public abstract class supressEmpty : BqlBool.Field<supressEmpty> { }
+		public abstract class suppressEmpty : BqlBool.Field<suppressEmpty> { }
 		#endregion
 		#region HideZero
 		[PXDBBool]

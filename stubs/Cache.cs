@@ -198,8 +198,6 @@ namespace PX.Data
 					if (v != null) f.Set(row, v);
 				}
 			}
-			// An unchanged cached item inserted again under other keys leaves its stored record alone.
-			Entries.RemoveAll(x => ReferenceEquals(x.Item, row) && (x.Status == PXEntryStatus.Notchanged || x.Status == PXEntryStatus.Held));
 			var key = Dac.Key(row);
 			var existing = Entries.FirstOrDefault(x => x.Key == key);
 			if (existing != null && !IsDeleted(existing) || existing == null && !IsFilter && Stored(key) != null) return null;

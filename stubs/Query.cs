@@ -285,6 +285,8 @@ namespace PX.Data
 				{
 					var src = f.TypeAttr.BqlField;
 					var table = src != null ? Dac.Table(src) : tables[0];
+					// As in the database, a bound field without a column of that name is an error.
+					if (src == null && Dac.Of(table).Field(f.Name) == null) throw new PXException("Invalid column name '{0}'.", f.Name);
 					int i = Array.IndexOf(tables, table);
 					if (i >= 0) f.Set(row, (src != null ? new FieldRef(src) : new FieldRef(table, f.Name)).Get(t[i]));
 				}

@@ -64,6 +64,10 @@ public class GroupSetTests
 		Assert.Equal(new[] { "Income", "Other", "Expenses" }, Children(g, 0).Select(c => c.Description));
 		g.Down.Press();
 		Assert.Equal(new[] { "Income", "Expenses", "Other" }, Children(g, 0).Select(c => c.Description));
+		g.Folders.Current = null;
+		g.Down.Press();
+		g.Up.Press();
+		Assert.Equal(new[] { "Income", "Expenses", "Other" }, Children(g, 0).Select(c => c.Description));
 
 		g.Folders.Current = expenses;
 		g.SelectedParentFolders.Current.GroupID = income.GroupID;

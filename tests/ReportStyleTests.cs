@@ -58,6 +58,12 @@ public class ReportStyleTests
 		Assert.Equal(new int?[] { 1, 2, 3 }, copy.Select(r => r.RowNbr).OrderBy(n => n));
 		Assert.Empty(copy.Select(r => r.DataSourceID).Intersect(original.Select(r => r.DataSourceID)));
 		Assert.Empty(copy.Select(r => r.StyleID).Intersect(original.Select(r => r.StyleID)));
+
+		// A level of the style shown before stays selected when the user moves to another style.
+		g3.ReportStyle.Current = IQReportStyle.PK.Find(g3, "ST2");
+		g3.Levels.Current = g3.Levels.Select().FirstTableItems.First();
+		g3.ReportStyle.Current = IQReportStyle.PK.Find(g3, "ST1");
+		Assert.Equal(new[] { "ST1", "ST1", "ST1" }, g3.Levels.Select().FirstTableItems.Select(l => l.ReportStyleCode));
 	}
 }
 

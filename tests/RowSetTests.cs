@@ -52,6 +52,7 @@ public class RowSetTests
 		g.addDataSource.Press();
 		var ds = (RMDataSource)g.DataSource.Select(operating.DataSourceID);
 		ds.Expand = "A";
+		ds.GetExtension<RMDataSourcePM>().StartAccountGroup = "AG1";
 		g.DataSource.Update(ds);
 		g.Save.Press();
 		return g;
@@ -110,6 +111,7 @@ public class RowSetTests
 		Assert.Equal(new[] { "010100D", "010200D", "020101D", "020102D" }, rows.Where(r => Source(g, r).GetExtension<RMDataSourceGL>().AccountClassID != null).Select(r => r.RowCode));
 		Assert.Equal("SALES", Source(g, Code("010100D")).GetExtension<RMDataSourceGL>().AccountClassID);
 		Assert.Equal("A", Source(g, Code("020101D")).Expand);
+		Assert.Equal("AG1", Source(g, Code("020101D")).GetExtension<RMDataSourcePM>().StartAccountGroup);
 		var templates = PXSelect<IQReportStyleRow>.Select(g).FirstTableItems.Select(r => r.StyleID).ToList();
 		Assert.Equal(rows.Count, rows.Select(r => r.StyleID).Distinct().Count());
 		Assert.Empty(rows.Select(r => r.StyleID).Intersect(templates));

@@ -32,7 +32,7 @@ public class IQRMDataSourceGLAttribute : RMDataSourceGLAttribute
             // entry to keep its "Hide Class" label. The default value is "N".
             e.ReturnState = PXStringState.CreateInstance(e.ReturnState, 1, false, typeof(RMDataSource.expand).Name, false, 
                 0, null, new string[] {"N", "A", "S", "H"}, new string[] {PX.Objects.CS.Messages.GetLocal("Nothing"), 
-                PX.Objects.CS.Messages.GetLocal("Account"), PX.Objects.CS.Messages.GetLocal("Sub"), PXLocalizer.Localize("Hide Class", typeof(IQMessages).FullName)}, true, "N", null);
+                PX.Objects.CS.Messages.GetLocal("Account"), PX.Objects.CS.Messages.GetLocal("Sub"), PXLocalizer.Localize(IQMessages.Hidden, typeof(IQMessages).FullName)}, true, "N", null);
         }
     }
 
@@ -241,7 +241,7 @@ public class IQRMDataSourceGLAttribute : RMDataSourceGLAttribute
                 case "G":
                     sb.Append(PX.Objects.CS.Messages.GetLocal("Account Group")); break;
                 case "N":
-                    sb.Append(PXLocalizer.Localize("Expand Nothing", typeof(IQMessages).FullName)); break;
+                    sb.Append(PXLocalizer.Localize(IQMessages.Nothing, typeof(IQMessages).FullName)); break;
                 case "I":
                     sb.Append(PX.Objects.CS.Messages.GetLocal("Inventory")); break;
                 case "P":
@@ -249,7 +249,7 @@ public class IQRMDataSourceGLAttribute : RMDataSourceGLAttribute
                 case "T":
                     sb.Append(PX.Objects.CS.Messages.GetLocal("Project Task")); break;
                 case "H":
-                    sb.Append(PXLocalizer.Localize("Hide Class", typeof(IQMessages).FullName)); break;
+                    sb.Append(PXLocalizer.Localize(IQMessages.Hidden, typeof(IQMessages).FullName)); break;
             }
             // The row description is shown only for modes that expand into rows. "N" and "H" list
             // no rows, so no "/description" part is added for them.

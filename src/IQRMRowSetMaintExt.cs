@@ -98,7 +98,7 @@ namespace PX.CS.IQFR
 					.ToList();
 				if (accts.Count > 0)
 				{
-					warn = $"Generated Row Set may be incomplete. Selected Report Group Set has unassigned Account Classes with active Accounts: {string.Join(", ", accts.Select(r => r.AccountClassID).Distinct())}";
+					warn = IQMessages.MissingGroupClasses + string.Join(", ", accts.Select(r => r.AccountClassID).Distinct());
 				}
 			}
 			PXUIFieldAttribute.SetWarning<IQRMRowSetExt.usrIQReportGroupSetCode>(e.Cache, e.Row, warn);
@@ -196,7 +196,7 @@ namespace PX.CS.IQFR
 					|| IQDataSource.Cache.GetStatus((RMDataSource)IQDataSource.Select(e.Row.DataSourceID)) != PXEntryStatus.Notchanged
 					|| IQStyle.Cache.GetStatus((RMStyle)IQStyle.Select(e.Row.StyleID)) != PXEntryStatus.Notchanged)
 				{
-					PXUIFieldAttribute.SetWarning<RMRow.rowCode>(e.Cache, e.Row, "This Row Set has a Group Set selected and any changes made to non-manual rows will be overwriten on any future changes to the Report  Group Set or Report Style!");
+					PXUIFieldAttribute.SetWarning<RMRow.rowCode>(e.Cache, e.Row, IQMessages.RowSetGenerateWarningSelect);
 				}
 				else
 				{
@@ -215,7 +215,7 @@ namespace PX.CS.IQFR
 			if (e.OldValue != e.NewValue && e.NewValue != null && e.ExternalCall)
 			{
 				// When the answer is No, the change is reverted and the field keeps its old value.
-				if (Base.RowSet.Ask("WARNING", "Selecting a Report Group Set for this Row Set will overwrite all rows with generated rows on save and on any future changes to the Report Group Set or Report Style! Are you sure you want to set it?",
+				if (Base.RowSet.Ask(IQMessages.RowSetGenerateWarningUpdateHdr, IQMessages.RowSetGenerateWarningUpdate,
 						MessageButtons.YesNo) != WebDialogResult.Yes)
 				{
 					//Cancel the change and revert
@@ -239,7 +239,7 @@ namespace PX.CS.IQFR
 				if (groupSet != null && groupSet.ReportClassCode != null && groupSet.ReportClassCode != newValue)
 				{
 					e.Cache.RaiseExceptionHandling<IQRMRowSetExt.usrIQReportClassCode>(e.Row, null,
-						new PXSetPropertyException("Selected Group Set has a different Report Class!", PXErrorLevel.Error));
+						new PXSetPropertyException(IQMessages.ReportClassConflict, PXErrorLevel.Error));
 					e.NewValue = null;
 				}
 			}
@@ -255,7 +255,7 @@ namespace PX.CS.IQFR
 					if (ext.UsrIQReportGroupSetCode == null && ext.UsrIQReportStyleCode != null
 						|| ext.UsrIQReportGroupSetCode != null && ext.UsrIQReportStyleCode == null)
 					{
-						throw new PXException("You cannot select a Report Group Set or a Report Style without selecting the other.", PXErrorLevel.Error);
+						throw new PXException(IQMessages.GroupSetOrStyleMissing, PXErrorLevel.Error);
 					}
 				}
 		}
@@ -271,7 +271,7 @@ namespace PX.CS.IQFR
 				e.ReturnState = PXStringState.CreateInstance(e.ReturnState, 1, false, "Expand", false, 0
 						, null,
 						new string[] { "N", "A", "S", "H" },
-						new string[] { PX.Objects.CS.Messages.GetLocal("Nothing"), PX.Objects.CS.Messages.GetLocal("Account"), PX.Objects.CS.Messages.GetLocal("Sub"), PXLocalizer.Localize("Hide Class", typeof(IQMessages).FullName) }, true, "N", null);
+						new string[] { PX.Objects.CS.Messages.GetLocal("Nothing"), PX.Objects.CS.Messages.GetLocal("Account"), PX.Objects.CS.Messages.GetLocal("Sub"), PXLocalizer.Localize(IQMessages.Hidden, typeof(IQMessages).FullName) }, true, "N", null);
 				e.Cancel = true;
 			}
 		}
@@ -303,11 +303,11 @@ namespace PX.CS.IQFR
 			var ext = Base.RowSet.Current.GetExtension<IQRMRowSetExt>();
 			if (ext.UsrIQReportStyleCode == null)
 			{
-				throw new PXException("No Report Style is selected.");
+				throw new PXException(IQMessages.MissingReportStyle);
 			}
 			if (ext.UsrIQReportGroupSetCode == null)
 			{
-				throw new PXException("No Group Set is selected.");
+				throw new PXException(IQMessages.MissingGroupSet);
 			}
 			var rows = PXSelectJoin<RMRow,
 					LeftJoin<RMDataSource, On<RMDataSource.dataSourceID, Equal<RMRow.dataSourceID>>>,
@@ -342,7 +342,7 @@ namespace PX.CS.IQFR
 			// the deepest group level + 1. For example, groups up to level 2 need a style level 3.
 			if (maxLevel < maxGroupLevel + 1)
 			{
-				throw new PXException("Level {0} is not defined on the selected Report Style, add the level first on the Report Styles screen.", maxGroupLevel + 1);
+				throw new PXException(IQMessages.MissingLevel, maxGroupLevel + 1);
 			}
 
 			allGroupClasses = PXSelect<IQReportGroupClass,
@@ -494,7 +494,7 @@ namespace PX.CS.IQFR
 						classRowCodes.TryGetValue(baseRow.Value.Substring(1, baseRow.Value.Length - 2), out baseRowCode);
 						if (baseRowCode == null)
 						{
-							throw new PXException("No such Account Class for Base Row: {0}", baseRow.Value);
+							throw new PXException(IQMessages.BaseRowClassMissing, baseRow.Value);
 						}
 					}
 					else if (baseRow.Value[0] == '[') //Report Group
@@ -502,7 +502,7 @@ namespace PX.CS.IQFR
 						groupRowCodes.TryGetValue(baseRow.Value.Substring(1, baseRow.Value.Length - 2), out baseRowCode);
 						if (baseRowCode == null)
 						{
-							throw new PXException("No such Group Set for Base Row: {0}", baseRow.Value);
+							throw new PXException(IQMessages.BaseRowGroupMissing, baseRow.Value);
 						}
 					}
 					if (baseRowCode != row.BaseRowCode)
@@ -525,7 +525,7 @@ namespace PX.CS.IQFR
 			{
 				string groupName = match.Value.Substring(1, match.Value.Length - 2);
 				if (!groupRowCodes.ContainsKey(groupName))
-					throw new PXException("No such Report Group defined in the Group Set for Formula: {0}", groupName);
+					throw new PXException(IQMessages.FormulaGroupMissing, groupName);
 				Formula = Tools.Replace(
 					Formula,
 					match.Value,

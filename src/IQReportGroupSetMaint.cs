@@ -415,7 +415,7 @@ namespace PX.CS.IQFR
                 And<IQReportStyleRow.levelNbr, Equal<Required<IQReportStyleRow.levelNbr>>>>>.SelectWindowed(this, 0, 1, LevelNbr);
             if (rec == null)
             {
-                throw new PXException("Level {0} is not defined on the selected Report Style, add the level first on the Report Styles screen.", LevelNbr);
+                throw new PXException(IQMessages.MissingLevel, LevelNbr);
             }
         }
         /// <summary>
@@ -742,7 +742,7 @@ namespace PX.CS.IQFR
             {
                 IQReportGroup group = (IQReportGroup)result;
                 if (group != null && (group.Description == "<NEW>" || group.Description == "<No Name>"))
-                    throw new PXSetPropertyException("Please enter group description first");
+                    throw new PXSetPropertyException(IQMessages.DublicateEmptyData);
                 if (group != null && group.Description == e.NewValue.ToString())
                     throw new PXSetPropertyException("An attempt was made to add a duplicate entry.");
             }
@@ -801,7 +801,7 @@ namespace PX.CS.IQFR
                 }
             }
             if (badref == null) return null;
-            string ret = string.Format("No such Report Group defined in the Group Set for Formula: {0}", badref);
+            string ret = string.Format(IQMessages.FormulaGroupMissing, badref);
             return ret;
         }
         /// <summary>
@@ -954,7 +954,7 @@ namespace PX.CS.IQFR
                 PXUIFieldAttribute.SetWarning<IQReportGroupClassUI.groupID>(
                     e.Cache,
                     e.Row,
-                    e.Row.GroupID != null || e.Row.AccountCount == 0 ? null : "Account Class has active Accounts but is not assigned to any Report Group.");
+                    e.Row.GroupID != null || e.Row.AccountCount == 0 ? null : IQMessages.MissingGroupClass);
             }
         }
         /// <summary>
@@ -1196,7 +1196,7 @@ namespace PX.CS.IQFR
         protected virtual void _(Events.RowSelected<IQParamFilter> e)
         {
             PXUIFieldAttribute.SetWarning<IQParamFilter.updateExisting>(e.Cache, e.Row, e.Row?.UpdateExisting == true ? 
-                "This will replace the current Report Group with the new copy on all Row Sets that reference the current Report Group!" : null);
+                IQMessages.ReplaceGroupSetWarning : null);
         }
 
         /// <summary>
@@ -1206,7 +1206,7 @@ namespace PX.CS.IQFR
         {
             if (!IQCommon.GetEnabledCode(e.Row.ReportGroupSetCode))
             {
-                throw new PXSetPropertyException("Codes starting with 'VELRATO' are reserved for default customization data. Please choose a code starting with different letters.");
+                throw new PXSetPropertyException(IQMessages.ReservedCode);
             }
         }
 

@@ -208,7 +208,7 @@ namespace PX.CS.IQFR
             if (e.Row == null)
                 return;
             // An existing record that is ticked will be overwritten, so a warning is shown.
-            PXUIFieldAttribute.SetWarning<IQPresetData.selected>(e.Cache, e.Row, (e.Row.Selected == true && e.Row.Exists == true) ? "Importing this record will overwrite existing data and may affect existing reports!" : null);
+            PXUIFieldAttribute.SetWarning<IQPresetData.selected>(e.Cache, e.Row, (e.Row.Selected == true && e.Row.Exists == true) ? IQMessages.ImportUpdateWarning : null);
             // The tick is locked only on new, ticked records that something else ticked depends
             // on. Existing records can always be unticked.
             bool overwriteDisabled = e.Row.Exists == false && e.Row.Selected == true;
@@ -676,7 +676,7 @@ namespace PX.CS.IQFR
             }
             if (record != null)
             {
-                if (Activation.Ask(null, "Preset Group Sets come with default Acumatica Account Classes pre-populated. If you have any other Account Classes you need to assign them on the Report Group Sets screen before using the reports! You will be taken to the Report Group Sets screen now, where you need to check/update all imported Group Sets.", MessageButtons.OK, MessageIcon.Warning) == WebDialogResult.OK)
+                if (Activation.Ask(null, IQMessages.ImportWarning, MessageButtons.OK, MessageIcon.Warning) == WebDialogResult.OK)
                 {
                     IQReportGroupSetMaint graph = CreateInstance<IQReportGroupSetMaint>();
                     graph.ReportGroupSet.Current = IQReportGroupSet.PK.Find(graph, record.RecordCode);

@@ -66,7 +66,7 @@ namespace PX.CS.IQFR
               And<IQReportStyleRow.levelNbr, Equal<Required<IQReportStyleRow.levelNbr>>>>>.Select(this, e.Row.LevelNbr)
             .FirstTableItems.Any(r => r.RowCode == (string)e.NewValue && r.RowNbr != e.Row.RowNbr))
       {
-        e.Cache.RaiseExceptionHandling<IQReportStyleRow.rowCode>(e.Row, null, new PXSetPropertyException("RowCode {0} already exists for this level.", PXErrorLevel.Error, e.NewValue));
+        e.Cache.RaiseExceptionHandling<IQReportStyleRow.rowCode>(e.Row, null, new PXSetPropertyException(IQMessages.RowcodeAlreadyExists, PXErrorLevel.Error, e.NewValue));
         // Clearing NewValue rejects the duplicate while the error stays shown on the field.
         e.NewValue = null;
       }
@@ -95,7 +95,7 @@ namespace PX.CS.IQFR
       // defaulting above.
       if (e.Row.LevelNbr < maxLevel)
       {
-        throw new PXException("Only the last level can be deleted.");
+        throw new PXException(IQMessages.OnlyLastLevelCanBeDeleted);
       }
     }
 
@@ -137,13 +137,13 @@ namespace PX.CS.IQFR
       // Rejected codes throw before insert, so no reserved style row reaches the cache.
       if (!VELRATO.IQCommon.GetEnabledCode(e.Row.ReportStyleCode))
       {
-        throw new PXSetPropertyException("Codes starting with 'VELRATO' are reserved for default customization data. Please choose a code starting with different letters.");
+        throw new PXSetPropertyException(IQMessages.ReservedCode);
       }
     }
 
     protected virtual void _(Events.RowSelected<IQParamFilter> e)
     {
-      PXUIFieldAttribute.SetWarning<IQParamFilter.updateExisting>(e.Cache, e.Row, e.Row?.UpdateExisting == true ? "This will replace the current Report Style with the new copy on all Group Sets and Row Sets that reference the current Report Style!" : null);
+      PXUIFieldAttribute.SetWarning<IQParamFilter.updateExisting>(e.Cache, e.Row, e.Row?.UpdateExisting == true ? IQMessages.ReplaceStyleWarning : null);
     }
 
     protected virtual void _(Events.RowUpdated<IQReportStyleRow> e)

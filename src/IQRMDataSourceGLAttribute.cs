@@ -31,7 +31,7 @@ public class IQRMDataSourceGLAttribute : RMDataSourceGLAttribute
             // The values and labels arrays are matched by position, so "H" must stay the fourth
             // entry to keep its "Hide Class" label. The default value is "N".
             e.ReturnState = PXStringState.CreateInstance(e.ReturnState, 1, false, typeof(RMDataSource.expand).Name, false, 
-                0, null, new string[] {"N", "A", "S", "H"}, new string[] {PX.Objects.CS.Messages.GetLocal("Nothing"), 
+                0, null, new string[] {"N", "A", "S", IQExpandType.Hidden}, new string[] {PX.Objects.CS.Messages.GetLocal("Nothing"), 
                 PX.Objects.CS.Messages.GetLocal("Account"), PX.Objects.CS.Messages.GetLocal("Sub"), PXLocalizer.Localize(IQMessages.Hidden, typeof(IQMessages).FullName)}, true, "N", null);
         }
     }
@@ -248,12 +248,12 @@ public class IQRMDataSourceGLAttribute : RMDataSourceGLAttribute
                     sb.Append(PX.Objects.CS.Messages.GetLocal("Project")); break;
                 case "T":
                     sb.Append(PX.Objects.CS.Messages.GetLocal("Project Task")); break;
-                case "H":
+                case IQExpandType.Hidden:
                     sb.Append(PXLocalizer.Localize(IQMessages.Hidden, typeof(IQMessages).FullName)); break;
             }
             // The row description is shown only for modes that expand into rows. "N" and "H" list
             // no rows, so no "/description" part is added for them.
-            if (ds.Expand?.Trim() != "N" && ds.Expand?.Trim() != "H")
+            if (ds.Expand?.Trim() != "N" && ds.Expand?.Trim() != IQExpandType.Hidden)
             {
                 sb.Append("/");
                 switch (ds.RowDescription?.Trim())
@@ -299,7 +299,7 @@ public class IQRMDataSourceGLAttribute : RMDataSourceGLAttribute
             {
                 // The description field is guarded against a null row because it reads ds.Expand.
                 // It is hidden for "N" and "H", in line with the summary text.
-                PXUIFieldAttribute.SetVisible<RMDataSource.rowDescription>(sender, ds, (parent.RMType == "GL" || parent.RMType == "PM") && ds.Expand != "N" && ds.Expand != "H");
+                PXUIFieldAttribute.SetVisible<RMDataSource.rowDescription>(sender, ds, (parent.RMType == "GL" || parent.RMType == "PM") && ds.Expand != "N" && ds.Expand != IQExpandType.Hidden);
             }
 
             PXUIFieldAttribute.SetVisible<RMDataSourcePM.startAccountGroup>(sender, ds, parent.RMType == "PM");

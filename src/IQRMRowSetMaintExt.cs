@@ -47,7 +47,7 @@ namespace PX.CS.IQFR
 		public PXAction<RMRowSet> IQAddDataSource;
 		public PXAction<RMRowSet> IQRemoveDataSource;
 
-		public Dictionary<string, int> IQExpandOrder = new Dictionary<string, int>() { { "S", 1 }, { "A", 2 }, { "N", 3 }, { "H", 4 } };
+		public Dictionary<string, int> IQExpandOrder = new Dictionary<string, int>() { { "S", 1 }, { "A", 2 }, { "N", 3 }, { IQExpandType.Hidden, 4 } };
 
 		public static bool IsActive()
 		{
@@ -270,7 +270,7 @@ namespace PX.CS.IQFR
 				// source. It is stored as "N" through MapExpand.
 				e.ReturnState = PXStringState.CreateInstance(e.ReturnState, 1, false, "Expand", false, 0
 						, null,
-						new string[] { "N", "A", "S", "H" },
+						new string[] { "N", "A", "S", IQExpandType.Hidden },
 						new string[] { PX.Objects.CS.Messages.GetLocal("Nothing"), PX.Objects.CS.Messages.GetLocal("Account"), PX.Objects.CS.Messages.GetLocal("Sub"), PXLocalizer.Localize(IQMessages.Hidden, typeof(IQMessages).FullName) }, true, "N", null);
 				e.Cancel = true;
 			}
@@ -382,14 +382,14 @@ namespace PX.CS.IQFR
 					levelUppercase[a.LevelNbr.Value + 1] = false;
 			}
 
-			// These are per-level defaults: the first active row of type 3 (or of type 0 for
+			// These are per-level defaults: the first active row of type Total (or GL for
 			// levelGL) that suppresses empty or zero lines. That row is used as the link target
 			// for other rows on the level. The value is null when there is none.
 			levelTotal = styleRows.GroupBy(s => s.LevelNbr.Value)
-					.Select(s => new { LevelNbr = s.Key, RowCode = s.FirstOrDefault(f => f.RowType == 3 && f.IsActive == true && (f.SuppressEmpty == true || f.HideZero == true))?.RowCode })
+					.Select(s => new { LevelNbr = s.Key, RowCode = s.FirstOrDefault(f => f.RowType == IQRowType.Total && f.IsActive == true && (f.SuppressEmpty == true || f.HideZero == true))?.RowCode })
 					.ToDictionary(s => s.LevelNbr, s => s?.RowCode);
 			levelGL = styleRows.GroupBy(s => s.LevelNbr.Value)
-					.Select(s => new { LevelNbr = s.Key, RowCode = s.FirstOrDefault(f => f.RowType == 0 && f.IsActive == true && (f.SuppressEmpty == true || f.HideZero == true))?.RowCode })
+					.Select(s => new { LevelNbr = s.Key, RowCode = s.FirstOrDefault(f => f.RowType == IQRowType.GL && f.IsActive == true && (f.SuppressEmpty == true || f.HideZero == true))?.RowCode })
 					.ToDictionary(s => s.LevelNbr, s => s?.RowCode);
 			levelLinked = styleRows.GroupBy(s => s.LevelNbr.Value)
 				.Select(s => new { LevelNbr = s.Key, Linked = s.Any(f => f.LinkedRowCode != null && f.IsActive == true) })
@@ -579,13 +579,13 @@ namespace PX.CS.IQFR
 					// With Expand "N" or "H" the class is not expanded into accounts, so its row
 					// stays on the group's level. Otherwise class rows take their style from the
 					// next level down.
-					var level1 = group.LevelNbr.Value + (dsValues?.Expand?.Trim() == "N" || dsValues?.Expand?.Trim() == "H" ? 0 : 1);
+					var level1 = group.LevelNbr.Value + (dsValues?.Expand?.Trim() == "N" || dsValues?.Expand?.Trim() == IQExpandType.Hidden ? 0 : 1);
 
 					// When any active style row on that level has its own link, no level-wide link
 					// is applied. This keeps explicit LinkedRowCode values from being overridden.
 					var lnk = levelLinked[level1] ? null : levelGL[level1];
 
-					foreach (var l in styleRows.Where(l => l.Section == "11" && l.LevelNbr == level1 && l.IsActive == true).OrderBy(l => l.RowCode))
+					foreach (var l in styleRows.Where(l => l.Section == IQReportSection.Data && l.LevelNbr == level1 && l.IsActive == true).OrderBy(l => l.RowCode))
 					{
 						var newrow = AddRow(l, group, string.Join("", levelCodes), acctClass, ref totalFormula, lnk, dsValues, levelUppercase[group.LevelNbr.Value + 1], groupClass.BaseRowCode);
 						if (newrow != null)
@@ -593,7 +593,7 @@ namespace PX.CS.IQFR
 							classRowCodes.Add(acctClass.AccountClassID, newrow.RowCode);
 						}
 					}
-					if (dsValues?.Expand?.Trim() != "N" && dsValues?.Expand?.Trim() != "H")
+					if (dsValues?.Expand?.Trim() != "N" && dsValues?.Expand?.Trim() != IQExpandType.Hidden)
 					{
 						// The "99" section rows after a class are skipped unless the class asks
 						// for a subtotal and is not the first. The last class of a group that has
@@ -601,9 +601,9 @@ namespace PX.CS.IQFR
 						// immediately.
 						bool suppressLast = !(groupClass.Subtotal == true && level != 1) || (level == classCount && !hasChildren);
 						lnk = levelLinked[level1] ? null : levelTotal[level1];
-						foreach (var l in styleRows.Where(l => l.LevelNbr == group.LevelNbr + 1 && l.Section != "11" && l.IsActive == true).OrderBy(l => l.RowCode))
+						foreach (var l in styleRows.Where(l => l.LevelNbr == group.LevelNbr + 1 && l.Section != IQReportSection.Data && l.IsActive == true).OrderBy(l => l.RowCode))
 						{
-							if (suppressLast && l.Section == "99")
+							if (suppressLast && l.Section == IQReportSection.Subtotal)
 								continue;
 							AddRow(l, group, string.Join("", levelCodes), acctClass, ref totalFormula, lnk, dsValues, levelUppercase[group.LevelNbr.Value + 1], groupClass.BaseRowCode);
 						}
@@ -627,7 +627,7 @@ namespace PX.CS.IQFR
 				// A parent without classes takes its type from its first typed child.
 				groupTypes[group.ParentGroupID.Value] = groupTypes[group.ParentGroupID.Value] ?? groupTypes[GroupID];
 				totalFormula = totalFormulas[group.ParentGroupID.Value];
-				if (dsValues?.Expand?.Trim() != "H" || hasChildren || group.Subtotal != null || group.LevelNbr == 1)
+				if (dsValues?.Expand?.Trim() != IQExpandType.Hidden || hasChildren || group.Subtotal != null || group.LevelNbr == 1)
 				{
 					// The group's "99" section is skipped for the first sibling, for the last
 					// sibling below level 1, and for groups with neither a subtotal text nor a
@@ -639,22 +639,22 @@ namespace PX.CS.IQFR
 					// A group with no child groups and no classes only emits its "99" row, and
 					// its "98" total row when it has no formula. Other sections would be
 					// empty.
-					bool skipped(IQReportStyleRow l) => suppressLast && l.Section == "99"
-						|| !hasChildren && classCount <= 0 && l.Section != "99"
-							&& !(l.Section == "98" && (l.RowType == 3 || l.RowType == 44) && group.Formula == null);
-					foreach (var l in styleRows.Where(l => l.LevelNbr == group.LevelNbr && l.Section != "11" && l.IsActive == true).OrderBy(l => l.RowCode))
+					bool skipped(IQReportStyleRow l) => suppressLast && l.Section == IQReportSection.Subtotal
+						|| !hasChildren && classCount <= 0 && l.Section != IQReportSection.Subtotal
+							&& !(l.Section == IQReportSection.Total && (l.RowType == IQRowType.Total || l.RowType == IQRowType.Spacing) && group.Formula == null);
+					foreach (var l in styleRows.Where(l => l.LevelNbr == group.LevelNbr && l.Section != IQReportSection.Data && l.IsActive == true).OrderBy(l => l.RowCode))
 					{
 						levelCodes[group.LevelNbr.Value] = l.Section;
 						if (skipped(l))
 							continue;
 						// The row links to the group's own row that the link names, in that row's
 						// section. Where the group emits no such row, the row gets no link.
-						var link = styleRows.FirstOrDefault(s => s.LevelNbr == group.LevelNbr && s.Section != "11" && s.RowCode == (l.LinkedRowCode ?? lnk) && !skipped(s));
+						var link = styleRows.FirstOrDefault(s => s.LevelNbr == group.LevelNbr && s.Section != IQReportSection.Data && s.RowCode == (l.LinkedRowCode ?? lnk) && !skipped(s));
 						var levelRow = (IQReportStyleRow)Base.Caches[typeof(IQReportStyleRow)].CreateCopy(l);
 						levelRow.LinkedRowCode = link?.RowCode;
 						var linkPrefix = string.Join("", levelCodes.Select((code, i) => i == group.LevelNbr ? link?.Section : code));
 						var newrow = AddRow(levelRow, group, string.Join("", levelCodes), null, ref totalFormula, null, dsValues, levelUppercase[group.LevelNbr.Value], group.BaseRowCode, linkPrefix);
-						if (l.RowType == 3 || group.Formula != null && l.RowType == 33)
+						if (l.RowType == IQRowType.Total || group.Formula != null && l.RowType == IQRowType.Subtotal)
 						{
 							// This row code is what "[Group]" in formulas and base row codes
 							// resolves to. A duplicate description throws here.
@@ -665,17 +665,17 @@ namespace PX.CS.IQFR
 				else
 				{
 					levelCodes[group.LevelNbr.Value] = "00";
-					foreach (var l in styleRows.Where(l => l.Section == "11" && l.LevelNbr == group.LevelNbr - 1 && l.IsActive == true).OrderBy(l => l.RowCode))
+					foreach (var l in styleRows.Where(l => l.Section == IQReportSection.Data && l.LevelNbr == group.LevelNbr - 1 && l.IsActive == true).OrderBy(l => l.RowCode))
 					{
-						// This works on a copy so that changing RowType from 0 to 3 does not alter
+						// This works on a copy so that changing RowType from GL to Total does not alter
 						// the cached style row, which is reused by later groups.
 						var levelRow = (IQReportStyleRow)Base.Caches[typeof(IQReportStyleRow)].CreateCopy(l);
-						if (levelRow.RowType == 0)
+						if (levelRow.RowType == IQRowType.GL)
 						{
-							levelRow.RowType = 3;
+							levelRow.RowType = IQRowType.Total;
 						}
 						var newrow = AddRow(levelRow, group, string.Join("", levelCodes), null, ref totalFormula, null, dsValues, levelUppercase[group.LevelNbr.Value + 1], group.BaseRowCode);
-						if (levelRow.Section == "98")
+						if (levelRow.Section == IQReportSection.Total)
 						{
 							groupRowCodes.Add(group.Description, newrow.RowCode);
 						}
@@ -773,24 +773,24 @@ namespace PX.CS.IQFR
 
 			var ds = (RMDataSource)IQDataSource.Select(levelRow.DataSourceID);
 			var dsValues = MergeDataSources(overrideDS, ds);
-			// Only rows of type 0 carry an amount type.
-			if (c.RowType != 0 && dsValues.AmountType != 0)
+			// Only GL rows carry an amount type.
+			if (c.RowType != IQRowType.GL && dsValues.AmountType != 0)
 			{
 				dsValues.AmountType = 0;
 			}
 
 			c.RowCode = prefix + c.RowCode;
-			if (c.RowType == 1 || c.RowType == 3 || c.RowType == 33 || c.RowType == 0)
+			if (c.RowType == IQRowType.Caption || c.RowType == IQRowType.Total || c.RowType == IQRowType.Subtotal || c.RowType == IQRowType.GL)
 			{
 				var description = accountClass != null ? accountClass.Descr : group.Description;
-				if (c.RowType == 3)
+				if (c.RowType == IQRowType.Total)
 				{
-					if ((accountClass != null || dsValues.Expand != "H" || groups.Any(g => g.ParentGroupID == group.GroupID)) && levelRow.Section != "00")
+					if ((accountClass != null || dsValues.Expand != IQExpandType.Hidden || groups.Any(g => g.ParentGroupID == group.GroupID)) && levelRow.Section != IQReportSection.Header)
 					{
 						description = (Uppercase ? "TOTAL " : "Total ") + description;
 					}
 				}
-				else if (c.RowType == 33)
+				else if (c.RowType == IQRowType.Subtotal)
 				{
 					// A group's subtotal text replaces the description. With a formula the text is
 					// left plain, otherwise it gets the "Subtotal After" prefix.
@@ -798,7 +798,7 @@ namespace PX.CS.IQFR
 				}
 				c.Description = description;
 			}
-			if (c.RowType == 3 || c.RowType == 33 || c.RowType == 0)
+			if (c.RowType == IQRowType.Total || c.RowType == IQRowType.Subtotal || c.RowType == IQRowType.GL)
 			{
 				if (accountClass != null)
 				{
@@ -816,23 +816,23 @@ namespace PX.CS.IQFR
 					}
 				}
 			}
-			// Style row type 44 is emitted as type 1, but only after the formula and total
+			// Spacing style rows are emitted as Caption rows, but only after the formula and total
 			// handling above have checked for it.
-			if (c.RowType == 44)
+			if (c.RowType == IQRowType.Spacing)
 			{
-				c.RowType = 1;
+				c.RowType = IQRowType.Caption;
 			}
 
-			if (c.LinkedRowCode != null && c.RowType != 0)
+			if (c.LinkedRowCode != null && c.RowType != IQRowType.GL)
 			{
 				c.LinkedRowCode = (linkPrefix ?? prefix) + c.LinkedRowCode;
 			}
-			else if (linkedRowCode != null && c.RowType != 0)
+			else if (linkedRowCode != null && c.RowType != IQRowType.GL)
 			{
 				c.LinkedRowCode = prefix + linkedRowCode;
 			}
 
-			if (c.RowType == 3)
+			if (c.RowType == IQRowType.Total)
 			{
 				if (accountClass == null)
 				{
@@ -852,18 +852,18 @@ namespace PX.CS.IQFR
 				}
 
 			}
-			if (c.RowType == 33)
+			if (c.RowType == IQRowType.Subtotal)
 			{
 				if (group.Formula == null)
 				{
-					c.RowType = 3;
+					c.RowType = IQRowType.Total;
 					c.Formula = totalFormula != "=" ? totalFormula : null;
 				}
 				else
 					c.Formula = group.Formula;
 			}
 			// When classes are hidden, their rows are kept but their print control is set.
-			if (dsValues.Expand == "H" && accountClass != null)
+			if (dsValues.Expand == IQExpandType.Hidden && accountClass != null)
 			{
 				c.PrintControl = 1;
 			}
@@ -956,12 +956,12 @@ namespace PX.CS.IQFR
 			}
 
 			string accClassID = null;
-			if (c.RowType == 0 && accountClass?.AccountClassID != null)
+			if (c.RowType == IQRowType.GL && accountClass?.AccountClassID != null)
 			{
 				accClassID = accountClass.AccountClassID;
 				totalFormula += GetSign(groupType, acctType) + "@" + c.RowCode;
 			}
-			// Only rows of type 0 that are generated for a class keep an account class in their
+			// Only GL rows that are generated for a class keep an account class in their
 			// data source. All other rows have it cleared so the old class mapping cannot persist.
 			if ((string)IQDataSource.Cache.GetValue<RMDataSourceGL.accountClassID>(rmds) != accClassID)
 			{
@@ -1078,7 +1078,7 @@ namespace PX.CS.IQFR
 		{
 			switch (value)
 			{
-				case "H":
+				case IQExpandType.Hidden:
 					return "N";
 			}
 			return value;

@@ -214,30 +214,30 @@ namespace PX.CS.IQFR
             bool overwriteDisabled = e.Row.Exists == false && e.Row.Selected == true;
             switch (e.Row.TableName)
             {
-                case "IQReportStyle":
+                case IQTableName.ReportStyle:
                     // The default style chosen in the filter cannot be unticked while it is new,
                     // because imported group sets and row sets are linked to it.
                     PXUIFieldAttribute.SetReadOnly<IQPresetData.selected>(ImportList.Cache, e.Row, e.Row.RecordCode == ImportFilter.Current?.ReportStyleCode && overwriteDisabled);
                     break;
-                case "IQReportGroupSet":
+                case IQTableName.GroupSet:
                     // A new group set stays ticked while a ticked row set of the same report class
                     // needs it. That is the case when it is the P&L or BS group set chosen in the
                     // filter, or when its code equals the class code.
                     PXUIFieldAttribute.SetReadOnly<IQPresetData.selected>(ImportList.Cache, e.Row,
-                        (ImportList.Select().RowCast<IQPresetData>().Where(r => r.Selected == true && r.ReportClassCode == e.Row.ReportClassCode && r.TableName == "RMRowSet").Any() &&
+                        (ImportList.Select().RowCast<IQPresetData>().Where(r => r.Selected == true && r.ReportClassCode == e.Row.ReportClassCode && r.TableName == IQTableName.RowSet).Any() &&
                         (e.Row.RecordCode == ImportFilter.Current?.PLGroupSetCode ||
                         e.Row.RecordCode == ImportFilter.Current?.BSGroupSetCode ||
                         e.Row.RecordCode == e.Row.ReportClassCode)) && overwriteDisabled);
                     break;
-                case "IQReportClass":
+                case IQTableName.ReportClass:
                     PXUIFieldAttribute.SetReadOnly<IQPresetData.selected>(ImportList.Cache, e.Row,
                         (ImportList.Select().RowCast<IQPresetData>().Where(r => r.Selected == true && r.ReportClassCode == e.Row.RecordCode).Any() && overwriteDisabled));
                     break;
-                case "RMRowSet":
+                case IQTableName.RowSet:
                     PXUIFieldAttribute.SetReadOnly<IQPresetData.selected>(ImportList.Cache, e.Row,
                         (ImportList.Select().RowCast<IQPresetData>().Where(r => r.Selected == true && r.RowSetCode == e.Row.RecordCode).Any() && overwriteDisabled));
                     break;
-                case "RMColumnSet":
+                case IQTableName.ColumnSet:
                     PXUIFieldAttribute.SetReadOnly<IQPresetData.selected>(ImportList.Cache, e.Row,
                         (ImportList.Select().RowCast<IQPresetData>().Where(r => r.Selected == true && r.ColumnSetCode == e.Row.RecordCode).Any() && overwriteDisabled));
                     break;
@@ -252,13 +252,13 @@ namespace PX.CS.IQFR
                                                                          , ImportList
                                                                                 .Select()
                                                                                 .RowCast<IQPresetData>()
-                                                                                .Where(l => l.TableName == "IQReportStyle")
+                                                                                .Where(l => l.TableName == IQTableName.ReportStyle)
                                                                                 .Select(l => l.RecordCode)
                                                                                 .ToArray()
                                                                          , ImportList
                                                                                 .Select()
                                                                                 .RowCast<IQPresetData>()
-                                                                                .Where(l => l.TableName == "IQReportStyle")
+                                                                                .Where(l => l.TableName == IQTableName.ReportStyle)
                                                                                 .Select(l => l.Description)
                                                                                 .ToArray()
                                                                          );
@@ -266,13 +266,13 @@ namespace PX.CS.IQFR
                                                                          , ImportList
                                                                                 .Select()
                                                                                 .RowCast<IQPresetData>()
-                                                                                .Where(l => l.TableName == "IQReportGroupSet" && l.ReportClassCode == "IQPL")
+                                                                                .Where(l => l.TableName == IQTableName.GroupSet && l.ReportClassCode == "IQPL")
                                                                                 .Select(l => l.RecordCode)
                                                                                 .ToArray()
                                                                          , ImportList
                                                                                 .Select()
                                                                                 .RowCast<IQPresetData>()
-                                                                                .Where(l => l.TableName == "IQReportGroupSet" && l.ReportClassCode == "IQPL")
+                                                                                .Where(l => l.TableName == IQTableName.GroupSet && l.ReportClassCode == "IQPL")
                                                                                 .Select(l => l.Description)
                                                                                 .ToArray()
                                                                          );
@@ -280,13 +280,13 @@ namespace PX.CS.IQFR
                                                                          , ImportList
                                                                             .Select()
                                                                             .RowCast<IQPresetData>()
-                                                                            .Where(l => l.TableName == "IQReportGroupSet" && l.ReportClassCode == "IQBS")
+                                                                            .Where(l => l.TableName == IQTableName.GroupSet && l.ReportClassCode == "IQBS")
                                                                             .Select(l => l.RecordCode)
                                                                             .ToArray()
                                                                          , ImportList
                                                                             .Select()
                                                                             .RowCast<IQPresetData>()
-                                                                            .Where(l => l.TableName == "IQReportGroupSet" && l.ReportClassCode == "IQBS")
+                                                                            .Where(l => l.TableName == IQTableName.GroupSet && l.ReportClassCode == "IQBS")
                                                                             .Select(l => l.Description)
                                                                             .ToArray()
                                                                          );
@@ -340,7 +340,7 @@ namespace PX.CS.IQFR
                         .Where(r => r.ReportGroupSetCode.IsIn(ImportList
                                                                 .Select()
                                                                 .RowCast<IQPresetData>()
-                                                                .Where(l => l.TableName == "IQReportGroupSet" && l.ReportClassCode == "IQPL")
+                                                                .Where(l => l.TableName == IQTableName.GroupSet && l.ReportClassCode == "IQPL")
                                                                 .Select(l => l.RecordCode)
                                                                 .ToArray())
                         )
@@ -373,7 +373,7 @@ namespace PX.CS.IQFR
                         .Where(r => r.ReportGroupSetCode.IsIn(ImportList
                                                                 .Select()
                                                                 .RowCast<IQPresetData>()
-                                                                .Where(l => l.TableName == "IQReportGroupSet" && l.ReportClassCode == "IQBS")
+                                                                .Where(l => l.TableName == IQTableName.GroupSet && l.ReportClassCode == "IQBS")
                                                                 .Select(l => l.RecordCode)
                                                                 .ToArray())
                         )
@@ -395,7 +395,7 @@ namespace PX.CS.IQFR
             string defaultLevel = null;
             var level = ImportList.Select()
                                     .RowCast<IQPresetData>()
-                                        .Where(l => l.TableName == "RMReport" && l.Exists == true)
+                                        .Where(l => l.TableName == IQTableName.ReportDefinition && l.Exists == true)
                                             .ToList();
             if (level.Any(r => (r.RecordCode.Trim().EndsWith("DT"))))
                 defaultLevel = IQLevel.Detail;
@@ -431,15 +431,15 @@ namespace PX.CS.IQFR
                 if (e.Row.ReportStyleCode == ImportFilter.Current.ReportStyleCode)
                 {
                     IQPresetData row = ImportList.Select().RowCast<IQPresetData>()
-                        .FirstOrDefault(r => r.TableName == "IQReportStyle" && r.RecordCode == e.OldRow.ReportStyleCode);
+                        .FirstOrDefault(r => r.TableName == IQTableName.ReportStyle && r.RecordCode == e.OldRow.ReportStyleCode);
                     IQPresetData record = ImportList.Select().RowCast<IQPresetData>()
-                        .FirstOrDefault(r => r.TableName == "IQReportStyle" && r.RecordCode == e.Row.ReportStyleCode);
+                        .FirstOrDefault(r => r.TableName == IQTableName.ReportStyle && r.RecordCode == e.Row.ReportStyleCode);
                     ImportList.Cache.SetValueExt<IQPresetData.selected>(record, row?.Selected ?? true);
                 }
                 else
                 {
                     IQPresetData row = ImportList.Select().RowCast<IQPresetData>()
-                        .FirstOrDefault(r => r.TableName == "IQReportStyle" && r.RecordCode == e.Row.ReportStyleCode);
+                        .FirstOrDefault(r => r.TableName == IQTableName.ReportStyle && r.RecordCode == e.Row.ReportStyleCode);
 
                     ImportList.Cache.SetValueExt<IQPresetData.selected>(row, GetSelected(row));
 
@@ -448,13 +448,13 @@ namespace PX.CS.IQFR
             else if (!ImportFilter.Cache.ObjectsEqual<IQImportFilter.pLGroupSetCode>(e.OldRow, e.Row))
             {
                 IQPresetData record = ImportList.Select().RowCast<IQPresetData>()
-                    .FirstOrDefault(r => r.TableName == "IQReportGroupSet" && r.RecordCode == e.Row.PLGroupSetCode);
+                    .FirstOrDefault(r => r.TableName == IQTableName.GroupSet && r.RecordCode == e.Row.PLGroupSetCode);
                 ImportList.Cache.SetValueExt<IQPresetData.selected>(record, GetSelected(record));
             }
             else if (!ImportFilter.Cache.ObjectsEqual<IQImportFilter.bSGroupSetCode>(e.OldRow, e.Row))
             {
                 IQPresetData record = ImportList.Select().RowCast<IQPresetData>()
-                    .FirstOrDefault(r => r.TableName == "IQReportGroupSet" && r.RecordCode == e.Row.BSGroupSetCode);
+                    .FirstOrDefault(r => r.TableName == IQTableName.GroupSet && r.RecordCode == e.Row.BSGroupSetCode);
                 ImportList.Cache.SetValueExt<IQPresetData.selected>(record, GetSelected(record));
             }
         }
@@ -477,13 +477,13 @@ namespace PX.CS.IQFR
                 if (e.Row.ReportClassCode != null)
                 {
                     r = ImportList.Select().RowCast<IQPresetData>()
-                          .FirstOrDefault(v => v.TableName == "IQReportClass" && v.RecordCode == e.Row.ReportClassCode);
+                          .FirstOrDefault(v => v.TableName == IQTableName.ReportClass && v.RecordCode == e.Row.ReportClassCode);
                     if (r != null && r.Selected == false)
                     {
                         ImportList.Cache.SetValueExt<IQPresetData.selected>(r, true);
                     }
                     // special case for RMRowSet ReportClassCode stores only Report Group Set Code
-                    if (e.Row.TableName == "RMRowSet")
+                    if (e.Row.TableName == IQTableName.RowSet)
                     {
                         // For row sets, the group set is found through the filter for IQPL and
                         // IQBS. Any other class uses the group set whose code equals the class
@@ -496,7 +496,7 @@ namespace PX.CS.IQFR
                         };
 
                         r = ImportList.Select().RowCast<IQPresetData>()
-                                  .FirstOrDefault(v => v.TableName == "IQReportGroupSet" && v.RecordCode == recordCode);
+                                  .FirstOrDefault(v => v.TableName == IQTableName.GroupSet && v.RecordCode == recordCode);
                         if (r != null && r.Selected == false)
                         {
                             ImportList.Cache.SetValueExt<IQPresetData.selected>(r, true);
@@ -506,7 +506,7 @@ namespace PX.CS.IQFR
                 if (e.Row.RowSetCode != null)
                 {
                     r = ImportList.Select().RowCast<IQPresetData>()
-                              .FirstOrDefault(v => v.TableName == "RMRowSet" && v.RecordCode == e.Row.RowSetCode);
+                              .FirstOrDefault(v => v.TableName == IQTableName.RowSet && v.RecordCode == e.Row.RowSetCode);
                     if (r != null && r.Selected == false)
                     {
                         ImportList.Cache.SetValueExt<IQPresetData.selected>(r, true);
@@ -515,16 +515,16 @@ namespace PX.CS.IQFR
                 if (e.Row.ColumnSetCode != null)
                 {
                     r = ImportList.Select().RowCast<IQPresetData>()
-                              .FirstOrDefault(v => v.TableName == "RMColumnSet" && v.RecordCode == e.Row.ColumnSetCode);
+                              .FirstOrDefault(v => v.TableName == IQTableName.ColumnSet && v.RecordCode == e.Row.ColumnSetCode);
                     if (r != null && r.Selected == false)
                     {
                         ImportList.Cache.SetValueExt<IQPresetData.selected>(r, true);
                     }
                 }
-                if (e.Row.TableName == "IQReportGroupSet" || e.Row.TableName == "RMRowSet")
+                if (e.Row.TableName == IQTableName.GroupSet || e.Row.TableName == IQTableName.RowSet)
                 {
                     r = ImportList.Select().RowCast<IQPresetData>()
-                            .FirstOrDefault(v => v.TableName == "IQReportStyle" && v.RecordCode == ImportFilter.Current.ReportStyleCode);
+                            .FirstOrDefault(v => v.TableName == IQTableName.ReportStyle && v.RecordCode == ImportFilter.Current.ReportStyleCode);
                     if (r != null && r.Selected == false)
                     {
                         ImportList.Cache.SetValueExt<IQPresetData.selected>(r, true);

@@ -116,7 +116,7 @@ namespace PX.CS.IQFR
     {
       if (e.Row == null) return;
       // The data source is editable only for section "11".
-      PXUIFieldAttribute.SetEnabled<IQReportStyleRow.dataSourceID>(e.Cache, e.Row, e.Row.Section == "11");
+      PXUIFieldAttribute.SetEnabled<IQReportStyleRow.dataSourceID>(e.Cache, e.Row, e.Row.Section == IQReportSection.Data);
     }
 
     protected virtual void _(Events.RowSelected<IQReportStyle> e)

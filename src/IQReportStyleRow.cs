@@ -87,7 +87,7 @@ namespace PX.CS.IQFR
 		/// rows start with an unlisted section.
 		/// </summary>
 		[PXDBString(2, IsFixed = true)]
-		[PXDefault("11")]
+		[PXDefault(IQReportSection.Data)]
 		[IQReportSection.IQListAttribute]
 		[PXUIField(DisplayName = "Section")]
 		public virtual string Section { get; set; }

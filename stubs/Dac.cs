@@ -52,9 +52,15 @@ namespace PX.Data
 
 		internal static IEnumerable<Type> AllTypes()
 		{
-			if (allTypes == null)
-				allTypes = AppDomain.CurrentDomain.GetAssemblies()
-					.Where(a => !a.IsDynamic && !a.FullName.StartsWith("System") && !a.FullName.StartsWith("Microsoft") && !a.FullName.StartsWith("xunit"))
+			if (allTypes != null) return allTypes;
+			// The host loads every plug-in at start, so the assemblies that the loaded ones
+			// reference are loaded too, before their types are listed once.
+			bool Own(string name) => !name.StartsWith("System") && !name.StartsWith("Microsoft") && !name.StartsWith("xunit");
+			var assemblies = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic && Own(a.FullName)).ToList();
+			for (int i = 0; i < assemblies.Count; i++)
+				foreach (var name in assemblies[i].GetReferencedAssemblies().Where(n => Own(n.Name) && assemblies.All(a => a.GetName().Name != n.Name)))
+					try { assemblies.Add(Assembly.Load(name)); } catch (System.IO.IOException) { }
+			allTypes = assemblies
 					.SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } })
 					.ToList();
 			return allTypes;

@@ -708,7 +708,7 @@ namespace PX.CS.IQFR
 			var highercgl = PXCacheEx.GetExtension<RMDataSourceGL>(higher);
 			var higherpm = PXCacheEx.GetExtension<RMDataSourcePM>(higher);
 			int expand = GetExpandOrder(lower?.Expand, higher.Expand);
-			var result = new IQRMDataSourceValues
+			return new IQRMDataSourceValues
 			{
 				AmountType = GetAmountTypeOrder(lower?.AmountType, higher.AmountType) == 1 ? lower?.AmountType : higher.AmountType,
 				Expand = expand == 1 ? lower?.Expand : higher.Expand,
@@ -738,7 +738,6 @@ namespace PX.CS.IQFR
 				StartInventory = lower?.StartInventory ?? higherpm.StartInventory,
 				EndInventory = lower?.EndInventory ?? higherpm.EndInventory,
 			};
-			return result;
 		}
 
 		public int GetExpandOrder(string Lower, string Higher)
@@ -761,7 +760,7 @@ namespace PX.CS.IQFR
 			if (Higher == null) return 1;
 			// This follows the same rule as Expand: the larger AmountType wins, and a null on
 			// either side yields to the other.
-			return (int)Lower < (int)Higher ? 2 : 1;
+			return Lower < Higher ? 2 : 1;
 		}
 
 		public RMRow AddRow(IQReportStyleRow levelRow, IQReportGroup group, string prefix, PX.Objects.GL.AccountClass accountClass, ref string totalFormula, string linkedRowCode, IQRMDataSourceValues overrideDS, bool Uppercase, string baseRowcode, string linkPrefix = null)
@@ -1066,8 +1065,7 @@ namespace PX.CS.IQFR
 			cpm.EndAccountGroup = dsValues.EndAccountGroup;
 			cpm.StartInventory = dsValues.StartInventory;
 			cpm.EndInventory = dsValues.EndInventory;
-			ds = IQDataSource.Update(ds);
-			return ds;
+			return IQDataSource.Update(ds);
 		}
 
 		/// <summary>
@@ -1168,20 +1166,20 @@ namespace PX.CS.IQFR
 					return true;
 				if (left is null && !(right is null) || !(left is null) && right is null)
 					return false;
-				return (int?)left.AmountType == (int?)right.AmountType
+				return left.AmountType == right.AmountType
 					&& left.EndBranch == right.EndBranch
 					&& left.EndPeriod == right.EndPeriod
-					&& (int?)left.EndPeriodOffset == (int?)right.EndPeriodOffset
-					&& (int?)left.EndPeriodYearOffset == (int?)right.EndPeriodYearOffset
+					&& left.EndPeriodOffset == right.EndPeriodOffset
+					&& left.EndPeriodYearOffset == right.EndPeriodYearOffset
 					&& left.EndSub == right.EndSub
 					&& IQRMRowSetMaintExt.MapExpand(left.Expand) == IQRMRowSetMaintExt.MapExpand(right.Expand)
-					&& (int?)left.LedgerID == (int?)right.LedgerID
-					&& (int?)left.OrganizationID == (int?)right.OrganizationID
+					&& left.LedgerID == right.LedgerID
+					&& left.OrganizationID == right.OrganizationID
 					&& left.RowDescription == right.RowDescription
 					&& left.StartBranch == right.StartBranch
 					&& left.StartPeriod == right.StartPeriod
-					&& (int?)left.StartPeriodOffset == (int?)right.StartPeriodOffset
-					&& (int?)left.StartPeriodYearOffset == (int?)right.StartPeriodYearOffset
+					&& left.StartPeriodOffset == right.StartPeriodOffset
+					&& left.StartPeriodYearOffset == right.StartPeriodYearOffset
 					&& left.StartSub == right.StartSub
 					&& left.UseMasterCalendar == right.UseMasterCalendar;
 			}

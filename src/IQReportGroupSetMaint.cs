@@ -605,7 +605,7 @@ namespace PX.CS.IQFR
                     this.Folders.Insert(top);
                 }
 
-                yield return (object)top;
+                yield return top;
             }
             else
             {
@@ -617,7 +617,7 @@ namespace PX.CS.IQFR
                     IQReportGroup row = (IQReportGroup)result;
                     // Children with an empty description are left out of the tree.
                     if (!String.IsNullOrEmpty(row.Description))
-                        yield return (object)row;
+                        yield return row;
                 }
             }
         }
@@ -630,23 +630,23 @@ namespace PX.CS.IQFR
         {
             if (Folders.Current != null)
             {
-                PXUIFieldAttribute.SetEnabled<IQReportGroup.description>(Caches[typeof(IQReportGroup)], null, !(Folders.Current.ParentGroupID == -1));
-                PXUIFieldAttribute.SetEnabled<IQReportGroup.parentGroupID>(Caches[typeof(IQReportGroup)], null, !(Folders.Current.ParentGroupID == -1));
-                Caches[typeof(IQReportGroup)].AllowInsert = !(Folders.Current.ParentGroupID == -1);
-                Caches[typeof(IQReportGroup)].AllowDelete = !(Folders.Current.ParentGroupID == -1);
-                Caches[typeof(IQReportGroup)].AllowUpdate = !(Folders.Current.ParentGroupID == -1);
+                PXUIFieldAttribute.SetEnabled<IQReportGroup.description>(Caches[typeof(IQReportGroup)], null, Folders.Current.ParentGroupID != -1);
+                PXUIFieldAttribute.SetEnabled<IQReportGroup.parentGroupID>(Caches[typeof(IQReportGroup)], null, Folders.Current.ParentGroupID != -1);
+                Caches[typeof(IQReportGroup)].AllowInsert = Folders.Current.ParentGroupID != -1;
+                Caches[typeof(IQReportGroup)].AllowDelete = Folders.Current.ParentGroupID != -1;
+                Caches[typeof(IQReportGroup)].AllowUpdate = Folders.Current.ParentGroupID != -1;
 
-                MoveReportGroup.SetEnabled(!(Folders.Current.ParentGroupID == -1));
-                Up.SetEnabled(!(Folders.Current.ParentGroupID == -1));
-                Down.SetEnabled(!(Folders.Current.ParentGroupID == -1));
-                DeleteReportGroup.SetEnabled(!(Folders.Current.ParentGroupID == -1));
-                AddNextGroup.SetEnabled(!(Folders.Current.ParentGroupID == -1));
+                MoveReportGroup.SetEnabled(Folders.Current.ParentGroupID != -1);
+                Up.SetEnabled(Folders.Current.ParentGroupID != -1);
+                Down.SetEnabled(Folders.Current.ParentGroupID != -1);
+                DeleteReportGroup.SetEnabled(Folders.Current.ParentGroupID != -1);
+                AddNextGroup.SetEnabled(Folders.Current.ParentGroupID != -1);
                 foreach (PXResult<IQReportGroup> result in PXSelect<IQReportGroup,
                     Where<IQReportGroup.reportGroupSetCode, Equal<Current<IQReportGroup.reportGroupSetCode>>,
                       And<IQReportGroup.groupID, Equal<Current<IQReportGroup.groupID>>>>>.Select(this))
                 {
                     IQReportGroup rg = (IQReportGroup)result;
-                    yield return (object)rg;
+                    yield return rg;
                 }
             }
 
@@ -672,7 +672,7 @@ namespace PX.CS.IQFR
                 {
                     IQReportGroup row = (IQReportGroup)result;
                     if (!String.IsNullOrEmpty(row.Description) && row.GroupID != Folders.Current.GroupID)
-                        yield return (object)row;
+                        yield return row;
                 }
             }
         }
@@ -704,7 +704,7 @@ namespace PX.CS.IQFR
                 row.Subtotal = rowClass?.Subtotal;
                 row.BaseRowCode = rowClass?.BaseRowCode;
                
-                yield return (object)row;
+                yield return row;
             }
         }
         /// <summary>
@@ -801,8 +801,7 @@ namespace PX.CS.IQFR
                 }
             }
             if (badref == null) return null;
-            string ret = string.Format(IQMessages.FormulaGroupMissing, badref);
-            return ret;
+            return string.Format(IQMessages.FormulaGroupMissing, badref);
         }
         /// <summary>
         /// Deleting a group also deletes all its descendants and their class assignments, then
@@ -1256,7 +1255,7 @@ namespace PX.CS.IQFR
             string oldStyleID = null;
             if (this.ReportGroupSet.Current != null)
             {
-                newStyleID = (string)ReportGroupSet.Current.ReportStyleCode;
+                newStyleID = ReportGroupSet.Current.ReportStyleCode;
                 oldStyleID = (string)ReportGroupSet.Cache.GetValueOriginal<IQReportGroupSet.reportStyleCode>(ReportGroupSet.Current);
                 if ((oldStyleID == newStyleID) || oldStyleID == null || newStyleID == null)
                 {

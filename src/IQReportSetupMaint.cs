@@ -15,7 +15,6 @@ using System.IO;
 using System.Xml;
 using PX.Data.ReferentialIntegrity.Attributes;
 using PX.SM;
-using static PX.CS.IQFR.IQReportSetupMaint;
 using PX.Objects.GL;
 using PX.Data.Access.ActiveDirectory;
 
@@ -40,15 +39,15 @@ namespace PX.CS.IQFR
         #region PresetData
         [InjectDependency, PXInternalUseOnly]
         public IActiveDirectoryProvider? ActiveDirectoryProvider { get; set; }
-        private System.Collections.Generic.List<RowSetValues> rowSetList = new System.Collections.Generic.List<RowSetValues>() { new RowSetValues { RowSetCode = "IQBSDT", Type = "GL", Description = "Balance Sheet Detail", ReportClassCode = "IQBS", Expand = null },
+        private List<RowSetValues> rowSetList = new List<RowSetValues>() { new RowSetValues { RowSetCode = "IQBSDT", Type = "GL", Description = "Balance Sheet Detail", ReportClassCode = "IQBS", Expand = null },
                                                                                     new RowSetValues { RowSetCode = "IQBSSM", Type = "GL", Description = "Balance Sheet Summary", ReportClassCode = "IQBS", Expand = "N" },
                                                                                     new RowSetValues { RowSetCode = "IQPLDT", Type = "GL", Description = "Profit & Loss Detail", ReportClassCode = "IQPL", Expand = null },
                                                                                     new RowSetValues { RowSetCode = "IQPLSM", Type = "GL", Description = "Profit & Loss Summary", ReportClassCode = "IQPL", Expand = "N" },
                                                                                     new RowSetValues { RowSetCode = "IQCFSM", Type = "GL", Description = "Cash Flow Summary", ReportClassCode = "IQCF", Expand = null } };
-        private System.Collections.Generic.List<IQReportClass> reportClassList = new System.Collections.Generic.List<IQReportClass>() { new IQReportClass { ReportClassCode = "IQBS", Description = "Balance Sheet", Type = "GL", AllowAsset = true, AllowLiability = true, AllowIncome = false, AllowExpense = false, AllowOffBalance = false, NoteID = new Guid("C141E003-6D0D-EC11-AF35-E0D55EA5B3BB") },
+        private List<IQReportClass> reportClassList = new List<IQReportClass>() { new IQReportClass { ReportClassCode = "IQBS", Description = "Balance Sheet", Type = "GL", AllowAsset = true, AllowLiability = true, AllowIncome = false, AllowExpense = false, AllowOffBalance = false, NoteID = new Guid("C141E003-6D0D-EC11-AF35-E0D55EA5B3BB") },
                                                                                            new IQReportClass { ReportClassCode = "IQCF", Description = "Cash Flow", Type = "GL", AllowAsset = true, AllowLiability = true, AllowIncome = false, AllowExpense = false, AllowOffBalance = false, NoteID = new Guid("E0B41954-AD0E-EC11-AF38-E0D55EA5B3BB") },
                                                                                            new IQReportClass { ReportClassCode = "IQPL", Description = "Profit & Loss", Type = "GL", AllowAsset = false, AllowLiability = false, AllowIncome = true, AllowExpense = true, AllowOffBalance = false, NoteID = new Guid("C441E003-6D0D-EC11-AF35-E0D55EA5B3BB") } };
-        private System.Collections.Generic.List<string> rolesList = new System.Collections.Generic.List<string>() { "AcumaticaSupport", "Administrator", "GL Admin", "GL Clerk", "GL Viewer" };
+        private List<string> rolesList = new List<string>() { "AcumaticaSupport", "Administrator", "GL Admin", "GL Clerk", "GL Viewer" };
         /// <summary>
         /// Delegate for the virtual preset grid. The first call builds the rows and holds them in
         /// the cache, and later calls return only the cached rows. This keeps the user's Selected
@@ -915,9 +914,7 @@ namespace PX.CS.IQFR
                 // with the same keys, which is why existing records get replaced when they are
                 // selected.
                 using Stream resourceStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(ImportRecord.ResourceName);
-                var result = Graph.ImportEntitiesFromXml(streamToByteArray(resourceStream), RecordImportMode.RecordDuplication, out var uploaderProcessResult);
-                Dictionary<string, object> keyValues = new Dictionary<string, object>();
-                keyValues.Add(ImportRecord.TableName, ImportRecord.RecordCode);
+                Graph.ImportEntitiesFromXml(streamToByteArray(resourceStream), RecordImportMode.RecordDuplication, out var uploaderProcessResult);
                 // Clears the cached records so that later lookups on this graph read what was just
                 // imported, and then refreshes the timestamp.
                 Graph.Clear(PXClearOption.PreserveQueries);
@@ -1003,8 +1000,7 @@ namespace PX.CS.IQFR
                 record = (IQPresetData)presetData;
                 ImportList.Cache.SetValue<IQPresetData.selected>(record, NewValue);
             }
-            IEnumerable retVal = adapter.Get();
-            return (retVal);
+            return adapter.Get();
         }
         #endregion
 

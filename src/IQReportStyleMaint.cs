@@ -78,7 +78,7 @@ namespace PX.CS.IQFR
 
       // Each new level starts with one blank row, inserted through LevelRows, which filters on the
       // current level.
-      IQReportStyleRow row = LevelRows.Insert();
+      LevelRows.Insert();
       // Holding the level and clearing IsDirty keeps the blank level from counting as an unsaved
       // change on its own.
       e.Cache.SetStatus(e.Row, PXEntryStatus.Held);
@@ -223,7 +223,7 @@ namespace PX.CS.IQFR
       {
         // A copy of the fetched source record becomes the new row after its keys and NoteID are
         // cleared, so the copy gets new keys and the cached source row keeps its own.
-        IQReportStyleRow DstStyleRow = (IQReportStyleRow)LevelRows.Cache.CreateCopy((IQReportStyleRow)SrcStyleRow);
+        IQReportStyleRow DstStyleRow = (IQReportStyleRow)LevelRows.Cache.CreateCopy(SrcStyleRow);
         DstStyleRow.ReportStyleCode = null;
         DstStyleRow.RowNbr = null;
         DstStyleRow.NoteID = null;

@@ -399,7 +399,7 @@ namespace PX.CS.IQFR
 			groupRowCodes = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 			baseRowCodes = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
-			// Group 0 is the virtual root, and top-level groups are generated recursively from it.
+			// Group 0 is the root, and top-level groups are generated recursively from it.
 			GenerateRows(0, null);
 
 			//All rows not manual orphaned from Report group set
@@ -564,7 +564,7 @@ namespace PX.CS.IQFR
 				group.DataSourceID = group.DataSourceID ?? DataSourceID;
 				var ds = (RMDataSource)IQDataSource.Select(group.DataSourceID);
 				var currDataSource = (RMDataSource)IQDataSource.Select(Base.RowSet.Cache.GetValue<IQRMRowSetExt.usrIQDataSourceID>(Base.RowSet.Current));
-				dsValues = MergeDataSources2(currDataSource, ds);
+				dsValues = MergeDataSourceRecords(currDataSource, ds);
 				foreach (var groupClass in allGroupClasses.Where(c => c.GroupID == GroupID)
 					.OrderBy(c => c.SortOrder))
 				{
@@ -690,7 +690,7 @@ namespace PX.CS.IQFR
 		/// The row set override is applied first as the lower source, and the group's own data
 		/// source then fills any gaps and ranks Expand and AmountType.
 		/// </summary>
-		public IQRMDataSourceValues MergeDataSources2(RMDataSource lower, RMDataSource higher)
+		public IQRMDataSourceValues MergeDataSourceRecords(RMDataSource lower, RMDataSource higher)
 		{
 			var dsvLower = MergeDataSources(null, lower);
 			return MergeDataSources(dsvLower, higher);
@@ -998,9 +998,9 @@ namespace PX.CS.IQFR
 
 		public RMDataSource CopyDataSource(int? dataSourceID)
 		{
-			return CopyDataSource3((RMDataSource)IQDataSource.Select(dataSourceID));
+			return CopyDataSourceRecord((RMDataSource)IQDataSource.Select(dataSourceID));
 		}
-		public RMDataSource CopyDataSource2(int? srcID, int? dstID)
+		public RMDataSource CopyDataSourceInto(int? srcID, int? dstID)
 		{
 			if (dstID == null)
 			{
@@ -1014,7 +1014,7 @@ namespace PX.CS.IQFR
 				return dstRow;
 			}
 		}
-		public RMDataSource CopyDataSource3(RMDataSource srcDataSource)
+		public RMDataSource CopyDataSourceRecord(RMDataSource srcDataSource)
 		{
 			if (srcDataSource != null)
 			{
@@ -1094,7 +1094,7 @@ namespace PX.CS.IQFR
 			}
 			return null;
 		}
-		public RMStyle CopyStyle2(int? srcID, int? dstID)
+		public RMStyle CopyStyleInto(int? srcID, int? dstID)
 		{
 			if (dstID == null)
 			{

@@ -315,19 +315,19 @@ namespace PX.CS.IQFR
         {
             if (OldGroupSetID != null && NewGroupSetID != null)
             {
-                var refreq = PXGraph.CreateInstance<RMRowSetMaint>();
+                var graph = PXGraph.CreateInstance<RMRowSetMaint>();
                 // Loads the timestamp so the updates pass concurrency checks.
-                refreq.SelectTimeStamp();
+                graph.SelectTimeStamp();
                 foreach (PXResult<RMRowSet> rec in PXSelect<RMRowSet,
-                     Where<IQRMRowSetExt.usrIQReportGroupSetCode, Equal<Required<IQRMRowSetExt.usrIQReportGroupSetCode>>>>.Select(refreq, OldGroupSetID))
+                     Where<IQRMRowSetExt.usrIQReportGroupSetCode, Equal<Required<IQRMRowSetExt.usrIQReportGroupSetCode>>>>.Select(graph, OldGroupSetID))
                 {
                     var row = (RMRowSet)rec;
-                    refreq.Clear();
-                    refreq.RowSet.Current = row;
-                    IQRMRowSetExt iqrowset = refreq.RowSet.Current.GetExtension<IQRMRowSetExt>();
+                    graph.Clear();
+                    graph.RowSet.Current = row;
+                    IQRMRowSetExt iqrowset = graph.RowSet.Current.GetExtension<IQRMRowSetExt>();
                     iqrowset.UsrIQReportGroupSetCode = NewGroupSetID;
-                    refreq.RowSet.Update(refreq.RowSet.Current);
-                    refreq.Persist();
+                    graph.RowSet.Update(graph.RowSet.Current);
+                    graph.Persist();
                 }
             }
         }
@@ -1217,29 +1217,29 @@ namespace PX.CS.IQFR
         public static void RegenerateRowSets(string ReportGroupSetCode, string oldStyleID = null, string newStyleID = null)
         {
             if (ReportGroupSetCode == null) return;
-            var refreq = PXGraph.CreateInstance<RMRowSetMaint>();
-            var ext = refreq.GetExtension<IQRMRowSetMaintExt>();
+            var graph = PXGraph.CreateInstance<RMRowSetMaint>();
+            var ext = graph.GetExtension<IQRMRowSetMaintExt>();
             foreach (PXResult<RMRowSet> rec in PXSelect<RMRowSet,
-                 Where<IQRMRowSetExt.usrIQReportGroupSetCode, Equal<Required<IQRMRowSetExt.usrIQReportGroupSetCode>>>>.Select(refreq, ReportGroupSetCode))
+                 Where<IQRMRowSetExt.usrIQReportGroupSetCode, Equal<Required<IQRMRowSetExt.usrIQReportGroupSetCode>>>>.Select(graph, ReportGroupSetCode))
             {
                 var row = (RMRowSet)rec;
                 // The graph is cleared so that state from the previous row set does not carry into
                 // this one.
-                refreq.Clear();
-                refreq.RowSet.Current = row;
-                IQRMRowSetExt iqrowset = refreq.RowSet.Current.GetExtension<IQRMRowSetExt>();
+                graph.Clear();
+                graph.RowSet.Current = row;
+                IQRMRowSetExt iqrowset = graph.RowSet.Current.GetExtension<IQRMRowSetExt>();
                 // A style switch only touches row sets still on the old style. Row sets that were
                 // given another style are regenerated instead.
                 if (oldStyleID != newStyleID && iqrowset.UsrIQReportStyleCode == oldStyleID)
                 {
                     iqrowset.UsrIQReportStyleCode = newStyleID;
-                    refreq.RowSet.Update(refreq.RowSet.Current);
-                    refreq.Persist();
+                    graph.RowSet.Update(graph.RowSet.Current);
+                    graph.Persist();
                 }
                 else
                 {
                     ext.GenerateRows();
-                    refreq.Persist();
+                    graph.Persist();
                 }
             }
         }

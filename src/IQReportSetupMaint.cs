@@ -722,10 +722,10 @@ namespace PX.CS.IQFR
                         // A new group set takes the chosen default style. An existing group set
                         // keeps the style it already had, read before the XML import overwrites
                         // the record.
-                        var ReportcodeStyle = ReportStyleCode;
+                        var GroupSetStyleCode = ReportStyleCode;
                         if (row.Exists == true)
                         {
-                            ReportcodeStyle = IQReportGroupSet.PK.Find(GroupSetGraph, row.RecordCode)?.ReportStyleCode;
+                            GroupSetStyleCode = IQReportGroupSet.PK.Find(GroupSetGraph, row.RecordCode)?.ReportStyleCode;
                         }
 
                         ImportFromXML(GroupSetGraph, row);
@@ -747,9 +747,9 @@ namespace PX.CS.IQFR
                             GroupSetGraph.GroupClasses.Delete(Row);
                             cleared = true;
                         }
-                        if (GroupSetGraph.ReportGroupSet.Current.ReportStyleCode != ReportcodeStyle)
+                        if (GroupSetGraph.ReportGroupSet.Current.ReportStyleCode != GroupSetStyleCode)
                         {
-                            GroupSetGraph.ReportGroupSet.Current.ReportStyleCode = ReportcodeStyle;
+                            GroupSetGraph.ReportGroupSet.Current.ReportStyleCode = GroupSetStyleCode;
                             GroupSetGraph.ReportGroupSet.Update(GroupSetGraph.ReportGroupSet.Current);
                             cleared = true;
                         }

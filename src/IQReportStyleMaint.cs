@@ -171,7 +171,7 @@ namespace PX.CS.IQFR
       {
         // Parameters are read before Cancel, because Cancel clears the graph's caches.
         string NewStyleCode = Parameter.Current.NewStyleCode;
-        string OldStlyeCode = ReportStyle.Current.ReportStyleCode;
+        string OldStyleCode = ReportStyle.Current.ReportStyleCode;
         bool UpdateExisting = Parameter.Current.UpdateExisting == true;
 
         // Unsaved edits are dropped so that only stored data is copied, as the confirmation
@@ -185,7 +185,7 @@ namespace PX.CS.IQFR
           Save.Press();
           if (UpdateExisting)
           {
-            ReplaceStyle(OldStlyeCode, newReportStyle.ReportStyleCode);
+            ReplaceStyle(OldStyleCode, newReportStyle.ReportStyleCode);
           }
           yield return newReportStyle;
           yield break;

@@ -579,13 +579,13 @@ namespace PX.CS.IQFR
 					// With Expand "N" or "H" the class is not expanded into accounts, so its row
 					// stays on the group's level. Otherwise class rows take their style from the
 					// next level down.
-					var level1 = group.LevelNbr.Value + (dsValues?.Expand?.Trim() == "N" || dsValues?.Expand?.Trim() == IQExpandType.Hidden ? 0 : 1);
+					var classLevel = group.LevelNbr.Value + (dsValues?.Expand?.Trim() == "N" || dsValues?.Expand?.Trim() == IQExpandType.Hidden ? 0 : 1);
 
 					// When any active style row on that level has its own link, no level-wide link
 					// is applied. This keeps explicit LinkedRowCode values from being overridden.
-					var lnk = levelLinked[level1] ? null : levelGL[level1];
+					var lnk = levelLinked[classLevel] ? null : levelGL[classLevel];
 
-					foreach (var l in styleRows.Where(l => l.Section == IQReportSection.Data && l.LevelNbr == level1 && l.IsActive == true).OrderBy(l => l.RowCode))
+					foreach (var l in styleRows.Where(l => l.Section == IQReportSection.Data && l.LevelNbr == classLevel && l.IsActive == true).OrderBy(l => l.RowCode))
 					{
 						var newrow = AddRow(l, group, string.Join("", levelCodes), acctClass, ref totalFormula, lnk, dsValues, levelUppercase[group.LevelNbr.Value + 1], groupClass.BaseRowCode);
 						if (newrow != null)
@@ -600,7 +600,7 @@ namespace PX.CS.IQFR
 						// no child groups is also skipped, because the group total follows
 						// immediately.
 						bool suppressLast = !(groupClass.Subtotal == true && level != 1) || (level == classCount && !hasChildren);
-						lnk = levelLinked[level1] ? null : levelTotal[level1];
+						lnk = levelLinked[classLevel] ? null : levelTotal[classLevel];
 						foreach (var l in styleRows.Where(l => l.LevelNbr == group.LevelNbr + 1 && l.Section != IQReportSection.Data && l.IsActive == true).OrderBy(l => l.RowCode))
 						{
 							if (suppressLast && l.Section == IQReportSection.Subtotal)

@@ -856,27 +856,27 @@ namespace PX.CS.IQFR
                         // Report classes are also built in code from reportClassList. The fixed
                         // NoteIDs give each class the same note identity on every install and
                         // re-import.
-                        var type = Graph.reportClassList.First(r => r.ReportClassCode == row.RecordCode);
+                        var presetClass = Graph.reportClassList.First(r => r.ReportClassCode == row.RecordCode);
                         IQReportClassMaint ReportClassGraph = CreateInstance<IQReportClassMaint>();
                         if (row.Exists == true)
                         {
                             IQReportClass reportClassRow = IQReportClass.PK.Find(ReportClassGraph, row.RecordCode);
 
-                            reportClassRow.Description = type.Description;
-                            reportClassRow.Type = type.Type;
-                            reportClassRow.AllowAsset = type.AllowAsset;
-                            reportClassRow.AllowExpense = type.AllowExpense;
-                            reportClassRow.AllowIncome = type.AllowIncome;
-                            reportClassRow.AllowLiability = type.AllowLiability;
-                            reportClassRow.AllowOffBalance = type.AllowOffBalance;
-                            reportClassRow.NoteID = type.NoteID;
+                            reportClassRow.Description = presetClass.Description;
+                            reportClassRow.Type = presetClass.Type;
+                            reportClassRow.AllowAsset = presetClass.AllowAsset;
+                            reportClassRow.AllowExpense = presetClass.AllowExpense;
+                            reportClassRow.AllowIncome = presetClass.AllowIncome;
+                            reportClassRow.AllowLiability = presetClass.AllowLiability;
+                            reportClassRow.AllowOffBalance = presetClass.AllowOffBalance;
+                            reportClassRow.NoteID = presetClass.NoteID;
                             ReportClassGraph.ReportClasses.Update(reportClassRow);
                         }
                         else
                         {
                             // The list entry itself is inserted into the cache, so this graph's
                             // cache holds the shared preset object.
-                            ReportClassGraph.ReportClasses.Insert(type);
+                            ReportClassGraph.ReportClasses.Insert(presetClass);
                         }
                         ReportClassGraph.Save.Press();
                         break;

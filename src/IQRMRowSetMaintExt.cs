@@ -405,8 +405,7 @@ namespace PX.CS.IQFR
 			//All rows not manual orphaned from Report group set
 			foreach (var row in oldRows.Values.Where(r => PXCacheEx.GetExtension<IQRMRowExt>((RMRow)r).UsrIQManual != true))
 			{
-				var rowToDel = (RMRow)row;
-				Base.Rows.Delete(rowToDel);
+				Base.Rows.Delete((RMRow)row);
 			}
 
 			//All Subtotal/Total/etc. which contain a formula (in Report Group Set only) containing this Row Code within the same Row Set

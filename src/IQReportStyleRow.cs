@@ -119,7 +119,7 @@ namespace PX.CS.IQFR
 		#endregion
 		#region RowType
 		[PXDBShort]
-		[PXDefault((short)0)]
+		[PXDefault((short)IQRowType.GL)]
 		[IQRowType.IQListAttribute]
 		[PXUIField(DisplayName = "Type")]
 		public virtual short? RowType { get; set; }
